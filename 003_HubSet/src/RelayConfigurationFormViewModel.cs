@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Windows.Controls;
+using nHubLib;
+using nHubLib.Processors;
+using nHubLib.Utilities;
+
+namespace HubSet
+{
+    /// <summary>
+    /// Form model for one relay output; every property except PortName reads and writes through
+    /// PortConfiguration, so it must be set before the form binds.
+    /// </summary>
+    public class RelayConfigurationFormViewModel
+    {
+        private DigitalOutputConfiguration _configuration;
+
+        public string PortLabel
+        {
+            get => PortConfiguration.Label;
+            set => PortConfiguration.Label = value;
+        }
+
+        public PortIndex SourcePort
+        {
+            // The source is stored as a mask; the getter recovers a single port index from it, and
+            // the setter replaces the mask with one built from just that port.
+            get => PortUtilities.FindIndexInSourceMask(PortConfiguration.SourceMask);
+            set => PortConfiguration.SourceMask = PortUtilities.CreateSourceMask(value);
+        }
+
+        public int ActivityTimeout
+        {
+            get => PortConfiguration.ActivityTimeoutMilliseconds;
+            set => PortConfiguration.ActivityTimeoutMilliseconds = value;
+        }
+
+        public IEnumerable<ComboBoxItem> AvailableSources
+        {
+            get
+            {
+                // The first entry carries PortIndex.None, offered as "Disable".
+                yield return new ComboBoxItem { Tag = PortIndex.None, Content = "Disable" };
+
+                // Only these ports are offered as relay sources; Port12 to Port14 are left out of
+                // the list.
+                foreach (var port in new[]{
+                    PortIndex.Port0, PortIndex.Port1, PortIndex.Port2, PortIndex.Port3, PortIndex.Port4, PortIndex.Port5,
+                    PortIndex.Port6, PortIndex.Port7, PortIndex.Port8, PortIndex.Port9, PortIndex.Port10,
+                    PortIndex.Port11, PortIndex.Port15, PortIndex.Port16 })
+                {
+                    yield return new ComboBoxItem { Tag = port, Content = PortUtilities.GetPortName(port) };
+                }
+            }
+        }
+
+        public DigitalOutputConfiguration PortConfiguration
+        {
+            get => _configuration;
+            set
+            {
+                _configuration = value;
+                // Command availability depends on the configuration, so commands are re-evaluated
+                // whenever it is swapped.
+                DelegateCommand.UpdateCommands(this);
+            }
+        }
+        public string ExcludeFilter {
+            get => PortConfiguration.ExcludeFilter;
+            set => PortConfiguration.ExcludeFilter = value;
+        }
+
+        public string IncludeFilter {
+            get => PortConfiguration.IncludeFilter;
+            set => PortConfiguration.IncludeFilter = value;
+        }
+
+        public string PortName { get; set; }
+    }
+}
