@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using nHubLib.Configuration;
-using nHubLib.NmeaAdapters.NmeaHardwareAdapters;
-using nHubLib.NmeaAdapters.NmeaDataStructures;
 using ProtoBuf;
 
 namespace nHubLib

@@ -46,7 +46,7 @@ namespace nHubLib
             await UpgradeFirmwareAsync(firmware, _secondaryUpgradeImageOffset, progress, ct);
             // The install command is only sent after the whole image has been written and
             // verified. A verify failure throws before the device is told to install or reboot.
-            SendControlCommand(ControlCommand.InstallSecondaryImage, 0, [(byte)(permanent ? 0x01 : 0x00)]);
+            SendControlCommand(ControlCommand.McuBootSetPending, 0, [(byte)(permanent ? 0x01 : 0x00)]);
             Reboot();
         }
 
@@ -521,7 +521,7 @@ namespace nHubLib
         {
             byte[] logic = [(byte)(on ? 1 : 0)];
 
-            SendControlCommand(ControlCommand.WriteAuxOutput, (uint)outputBit, logic);
+            SendControlCommand(ControlCommand.AuxIoWrite, (uint)outputBit, logic);
         }
 
         public byte[] SPIWrite(ReadOnlySpan<byte> txData, int readLength)

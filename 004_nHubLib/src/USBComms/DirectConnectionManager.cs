@@ -25,6 +25,18 @@ public class DirectConnectionManager : IConnectionManager
     {
     }
 
+    /// <summary>
+    /// The link is the caller's, fixed at construction, so there is nothing to reconfigure.
+    /// </summary>
+    public void ConfigureForDevice(DeviceInformation deviceInformation)
+    {
+    }
+
+    public void Disconnect()
+    {
+        _link.Dispose();
+    }
+
     public bool UsingNfcReader => false;
 
     /// <summary>
