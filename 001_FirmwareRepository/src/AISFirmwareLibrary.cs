@@ -4,7 +4,9 @@ using System.Linq;
 using nHubLib;
 using nHubLib.Firmware;
 using nHubLib.Utilities;
+#if WINDOWS
 using nHubLibUI.Firmware;
+#endif
 using System.Windows;
 
 namespace FirmwareRepository;
@@ -13,7 +15,11 @@ namespace FirmwareRepository;
 /// Catalogue of the AIS gateway firmware variants. Each entry carries its images, notes and a
 /// builder for the default configuration applied to a card running that firmware.
 /// </summary>
+#if WINDOWS
 public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
+#else
+public class AISFirmwareLibrary : IFirmwareLibrary
+#endif
 {
 	private readonly List<FirmwareEntry> _firmware = new();
 
@@ -128,7 +134,7 @@ public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
 			NetworkMask = PortUtilities.IP2Uint("255.255.255.0"),
 			Gateway = PortUtilities.IP2Uint("192.168.20.100"),
 			TcpListeningPort = 1555,
-			OutputMask = PortUtilities.CreateOutputMask(PortIndex.Output1)
+			OutputMask = PortUtilities.CreateOutputMask(PortIndex.Out1)
 		},
 		Input1 =
 		{
@@ -165,7 +171,7 @@ public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
 		{
 			BaudRate = 38400,
 			Label = "AIS IN",
-			OutputMask = PortUtilities.CreateOutputMask(PortIndex.Input6) | PortUtilities.CreateOutputMask(PortIndex.Output1)
+			OutputMask = PortUtilities.CreateOutputMask(PortIndex.In6) | PortUtilities.CreateOutputMask(PortIndex.Out1)
 		},
 		Input2 =
 		{
@@ -213,7 +219,7 @@ public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
 		{
 			BaudRate = 38400,
 			Label = "AIS IN",
-			OutputMask = PortUtilities.CreateOutputMask(PortIndex.Input6) | PortUtilities.CreateOutputMask(PortIndex.Output1)
+			OutputMask = PortUtilities.CreateOutputMask(PortIndex.In6) | PortUtilities.CreateOutputMask(PortIndex.Out1)
 		},
 		Input2 =
 		{
@@ -280,6 +286,7 @@ public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
 
 	public IEditorCapabilities GetCapabilities() => new HubViewCapabilities();
 
+#if WINDOWS
 	/// <summary>
 	/// Returns null for any tag without an application window, which covers AISGATE1 and unknown
 	/// tags. Tags 2 to 5 share the MMSI form, and AISGATE6 opens the key form on its own.
@@ -306,6 +313,7 @@ public class AISFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
 		
 		return null;
 	}
+#endif
 }
 
 /// <summary>

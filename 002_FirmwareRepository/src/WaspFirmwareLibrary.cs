@@ -163,7 +163,7 @@ namespace FirmwareRepository
 					{
 						BaudRate = 115200,
 						Label = "FROM GNSS",
-						OutputMask = CreateOutputMask(PortIndex.Uart1),
+						OutputMask = CreateOutputMask(PortIndex.MiniUart01Tx),
 					},
 				MiniUart01 =
 					{
@@ -175,7 +175,7 @@ namespace FirmwareRepository
 					{
 						BaudRate = 38400,
 						Label = "AIS",
-						OutputMask = CreateOutputMask(PortIndex.Input3),
+						OutputMask = CreateOutputMask(PortIndex.In3),
 					},
 				MiniUart45 =
 					{

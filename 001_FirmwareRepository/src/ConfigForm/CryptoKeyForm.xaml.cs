@@ -1,103 +1,153 @@
-using nHubLib;
-using nHubLib.Utilities;
+using System;
+using System.Buffers.Binary;
+using System.Globalization;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using nHubLib.Utilities;
 
 namespace FirmwareRepository.ConfigForm;
 
-public partial class AisCard2Form : Window
+public partial class CryptoKeyForm : Window
 {
-	private readonly IContext       _uiContext;
-	private          SystemConfiguration? _systemConfig;
+    private readonly IContext _uiContext;
 
-	public AisCard2Form()
-	{
-		_uiContext = null;
-		InitializeComponent();
-	}
+    private byte[] Key { get; set; } = new byte[32];
+    
+    public CryptoKeyForm()
+    {
+        InitializeComponent();
+        BuildTextboxGrid();
+    }
+    
+    public CryptoKeyForm(IContext context) : this()
+    {
+        _uiContext = context;
+        DataContext = this;
+    }
 
-	public AisCard2Form(IContext context)
-	{
-		_uiContext = context;
-		InitializeComponent();
-		DataContext = this;
-	}
+    private void BuildTextboxGrid()
+    {
+        var cc = KeyGrid.Children;
+        // Sixteen 4-digit hex groups of two bytes each make up the 32-byte (256-bit) key.
+        for (var i = 0; i < 16; i++)
+        {
+            cc.Add(new TextBox { MaxLength = 4, Width = 80, TextAlignment = TextAlignment.Center, Margin = new(2) });
+        }
+    }
+    
+    private void OkButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (!ExtractKey()) return;
+        
+        try
+        {
+            _uiContext.WriteCryptoKey(Key);
 
-	/// <summary>
-	/// Function called on window closing.
-	/// </summary>
-	protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
-	{
-		base.OnClosing(e);
-	}
+            MessageBox.Show(this, "Key saved OK", "Crypto Key");
+            
+            DialogResult = true;
+            Close();
+        }
+        catch (Exception x)
+        {
+            MessageBox.Show(this, "There was a problem writing the key:\r\n" + x, "Crypto Key");
+        }
+    }
 
-	/// <summary>
-	/// The config is stored so that Save can write the new block back into it. Calling Save before
-	/// LoadConfig would fail on the null-forgiving dereference.
-	/// </summary>
-	public void LoadConfig(SystemConfiguration config)
-	{
-		_systemConfig = config;
+    private bool ExtractKey()
+    {
+        var key = new byte[32];
+        var cc = KeyGrid.Children;
+        
+        var error = false;
+        for (var i = 0; i < 16; i++)
+        {
+            var textBox = (TextBox)cc[i];
+            var text = textBox.Text;
+            // The length check is needed because TryParse also accepts shorter text such as "A",
+            // which would silently stand for 000A.
+            if (!(text.Length == 4 && ushort.TryParse(text, NumberStyles.HexNumber, null, out var w)))
+            {
+                SetTextboxState(textBox, true);
+                error = true;
+                // Continue instead of returning so that every invalid group is outlined, not just
+                // the first one.
+                continue;
+            }
+            
+            SetTextboxState(textBox, false);
+            // Each group is stored little-endian, so typing "1234" puts 0x34 then 0x12 into the
+            // key.
+            BinaryPrimitives.WriteUInt16LittleEndian(key.AsSpan(2 * i), w);
+        }
 
-		var gatewayConfig = AisGateConfig.FromBinary(config.ApplicationDataBlock);
-		
-		MMSI.Text = gatewayConfig.MMSI.ToString();
-		IMO.Text = gatewayConfig.IMO.ToString();
-		ShipName.Text = gatewayConfig.Name;
+        // Key is replaced only when all sixteen groups parse, so a failed attempt leaves the last
+        // valid key in place.
+        if (error) return false;
 
-		// AISGATE3 and AISGATE5 edit only the MMSI. Only AISGATE5 shows the crypto key button.
-		switch (_uiContext.ApplicationTag)
-		{
-			case "AISGATE3":
-				IMOPanel.Visibility = Visibility.Collapsed;
-				ShipNamePanel.Visibility = Visibility.Collapsed;
-				break;
-			
-			case "AISGATE5":
-				IMOPanel.Visibility = Visibility.Collapsed;
-				ShipNamePanel.Visibility = Visibility.Collapsed;
-				CryptoKeyButton.Visibility = Visibility.Visible;     	
-				MMSIMessage.Content = "Zero MMSI will disable Iridium transmission";
-				break;
-		}
-	}
+        Key = key;
+        return true;
+    }
 
-	//
-	// Event Handlers
-	//
+    private void SetTextboxState(TextBox textBox, bool error)
+    {     
+        textBox.BorderBrush = error ? Brushes.Red : SystemColors.InactiveBorderBrush;
+        textBox.BorderThickness = new (error ? 2 : 1);
+    }
+    
+    private void CancelButton_Click(object sender, RoutedEventArgs e) { DialogResult = false; Close(); }
+    
+    private void GenerateRandomKey_Click(object sender, RoutedEventArgs e)
+    {
+        var key = new byte[32];
+        RandomNumberGenerator.Fill(key);
+        WriteKeyToTextboxes(key);
+    }
 
-	private void SaveButton_Click(object sender, RoutedEventArgs e)
-	{
-		// Starts from zero values, so text that does not parse as a uint saves as 0 instead of
-		// keeping the old value.
-		AisGateConfig result = new AisGateConfig();
-		
-		if (uint.TryParse(MMSI.Text, out var mmsi))
-		{
-			result.MMSI = mmsi;
-		}
-		
-		if (uint.TryParse(IMO.Text, out var imo))
-		{
-			result.IMO = imo;
-		}
+    private void WriteKeyToTextboxes(byte[] key)
+    {
+        var cc = KeyGrid.Children;        
+        for (var i = 0; i < 16; i++)
+        {
+            var textBox = (TextBox)cc[i];
+            
+            textBox.Text = $"{BinaryPrimitives.ReadUInt16LittleEndian(key.AsSpan(2 * i)):X4}";
+            SetTextboxState(textBox, false);
+        }
+    }
 
-		// Upper-casing matches the 6-bit table, which holds only upper-case letters.
-		result.Name = ShipName.Text.ToUpperInvariant();
-		
-		_systemConfig!.ApplicationDataBlock = result.ToBinary();
-		// The context is flagged as changed only after the block has been replaced, and Cancel
-		// never sets the flag.
-		_uiContext.ConfigNeedsSaving = true;
-		Close();
-	}
+    private void CopyKey_Click(object sender, RoutedEventArgs e)
+    {
+        if (!ExtractKey()) return;
 
-	private void CancelButton_Click(object sender, RoutedEventArgs e) => Close();
+        // The copied text lists bytes in array order, so a group shown as "1234" is copied as
+        // "3412".
+        Clipboard.SetText(BitConverter.ToString(Key).Replace("-", ""));
+        MessageBox.Show("Key copied to clipboard");
+    }
 
-	private void KeyButton_Click(object sender, RoutedEventArgs e)
-	{
-		// The MMSI form closes once the key dialog returns, so edits not yet saved here are lost.
-		var hostForm = new CryptoKeyForm(_uiContext);
-		hostForm.ShowDialog();
-		Close();
-	}
+    private void PasteKey_Click(object sender, RoutedEventArgs e)
+    {
+        var t = Clipboard.GetText();
+        if (t.Length >= 64)
+        {
+            var cleanKey = t.Replace("-", "");
+            // Dashes are removed first, and only the first 64 hex digits are used; anything after
+            // them is ignored.
+            if (cleanKey.All(char.IsAsciiHexDigit) && cleanKey.Length >= 64)
+            {
+                var key = Enumerable.Range(0, 32)
+                                    .Select(idx => byte.Parse(cleanKey.AsSpan(idx * 2, 2),
+                                                              NumberStyles.HexNumber)).ToArray();
+                WriteKeyToTextboxes(key);
+                MessageBox.Show("Key pasted from clipboard");
+                return;
+            }
+        }
+        
+        MessageBox.Show("The clipboard doesn't appear to contain a valid key");
+    }
 }

@@ -2,18 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using FirmwareRepository.Applications.DeadReckon;
+#if WINDOWS
 using FirmwareRepository.Applications.IEC;
+#endif
 using nHubLib;
 using nHubLib.Firmware;
 using nHubLib.Utilities;
+#if WINDOWS
 using nHubLibUI.Firmware;
+#endif
 
 namespace FirmwareRepository
 {
     /// <summary>
     /// The firmware library is a list of applications and what their binaries are.
     /// </summary>
+#if WINDOWS
     public class StandardFirmwareLibrary : IFirmwareLibrary, IFirmwareUISource
+#else
+    public class StandardFirmwareLibrary : IFirmwareLibrary
+#endif
     {
         /// <summary>
         /// Holds entries in insertion order; Entries exposes this list directly, so the order of
@@ -194,8 +202,8 @@ namespace FirmwareRepository
                   
                         Gnss =
                         {
-                            OutputMask = PortUtilities.CreateOutputMask(PortIndex.Output3)
-                                       | PortUtilities.CreateOutputMask(PortIndex.Output4)
+                            OutputMask = PortUtilities.CreateOutputMask(PortIndex.Out3)
+                                       | PortUtilities.CreateOutputMask(PortIndex.Out4)
                         }
                     }
             });
@@ -277,19 +285,19 @@ namespace FirmwareRepository
 
                 Input1 =
                 {
-                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.Ethernet),
+                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.EthernetOut),
                     Label = "RS1 IN", BaudRate = 38400
                 },
 
                 Input2 =
                 {
-                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.Ethernet),
+                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.EthernetOut),
                     Label = "RS2 IN", BaudRate = 38400
                 },
 
                 Input3 =
                 {
-                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.Ethernet),
+                    OutputMask = PortUtilities.CreateOutputMask(PortIndex.EthernetOut),
                     Label = "RS3 IN", BaudRate = 38400
                 },
 
@@ -359,6 +367,7 @@ namespace FirmwareRepository
 
         public IEditorCapabilities GetCapabilities() => new HubSetCapabilities();
         
+#if WINDOWS
         /// <summary>
         /// Returns null for any application tag without a dedicated dialog; callers must handle
         /// that case.
@@ -386,5 +395,6 @@ namespace FirmwareRepository
                     return null;
             }
         }
+#endif
     }
 }

@@ -37,26 +37,26 @@ public class PdfReport
 
     readonly PortIndex[] _inputIndices =
     [
-        PortIndex.Port0,
-        PortIndex.Port1,
-        PortIndex.Port2,
-        PortIndex.Port3,
-        PortIndex.Port4,
-        PortIndex.Port5,
-        PortIndex.PortCanBus,
-        PortIndex.PortCanOpenMaster
+        PortIndex.In1,
+        PortIndex.In2,
+        PortIndex.In3,
+        PortIndex.In4,
+        PortIndex.In5,
+        PortIndex.In6,
+        PortIndex.Nmea2000In,
+        PortIndex.GnssIn
     ];
 
     readonly PortIndex[] _outputIndices =
     [
-        PortIndex.Port6,
-        PortIndex.Port7,
-        PortIndex.Port8,
-        PortIndex.Port9,
-        PortIndex.Port10,
-        PortIndex.Port11,
-        PortIndex.PortUdp,
-        PortIndex.PortTcp
+        PortIndex.Out1,
+        PortIndex.Out2,
+        PortIndex.Out3,
+        PortIndex.Out4,
+        PortIndex.Out5,
+        PortIndex.Out6,
+        PortIndex.EthernetOut,
+        PortIndex.Nmea2000Out
     ];
 
     /// <summary>
@@ -116,7 +116,7 @@ public class PdfReport
 
         // The CAN bus input is left out of the settings summary, though it still appears in the
         // diagram.
-        DrawPortGroup(graphics, textRect, _inputIndices.Where(idx => idx != PortIndex.PortCanBus));
+        DrawPortGroup(graphics, textRect, _inputIndices.Where(idx => idx != PortIndex.Nmea2000In));
 
         // Shifts the box right by 55% of its width to start the output column, e.g. 0.55 × 82% ≈
         // 45% of the page width.

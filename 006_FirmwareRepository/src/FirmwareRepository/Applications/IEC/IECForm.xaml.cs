@@ -14,7 +14,7 @@ public partial class IECForm : Window
 {
     private readonly IContext? _uiContext;
 
-    private string Op50Address { get; set; } = "";
+    public string Op50Address { get; set; } = "";
    
     public IECForm()
     {
@@ -85,7 +85,7 @@ public partial class IECForm : Window
         // single 8-byte frame.
         var packets  = N2K.MakeFastPacketSequence(0, 255, 130846, sequence);
         foreach (var packet in packets)
-            device.TransmitData(PortIndex.Nmea2000_1, packet);
+            device.TransmitData(PortIndex.Nmea2000Out, packet);
         
         // Shows the slot one-based to the user while the code uses indices 0 to 5.
         MessageBox.Show($"Assigned this nHub to slot {slotIndex + 1} on device {deviceAddress}");
