@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using nHubLib;
 using nHubLib.Configuration;
-using nHubLib.Processors;
 
 namespace HubSet
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Windows.Controls;
 using nHubLib;
-using nHubLib.Processors;
 using nHubLib.Utilities;
 
 namespace HubSet
