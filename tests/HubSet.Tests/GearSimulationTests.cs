@@ -1,7 +1,12 @@
+using System.Net;
 using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Text;
 using nHubLib;
+using nHubLib.DeviceComms;
+using nHubLib.EthernetComms;
 using nHubLib.GearSimulation;
+using nHubStandIn;
 using Xunit;
 
 namespace HubSet.Tests;
@@ -133,5 +138,46 @@ public class GearSimulationTests
     {
         // TraceWindow swallows this, so double-clicking an RMC with no fix opens nothing.
         Assert.Throws<FormatException>(() => new GpsPosition(new NmeaSentence('$', "GPRMC,123519,V,,,,,,,230394,,"), 3));
+    }
+
+    [Fact]
+    public async Task ActivatedSimulationsReachTheirPortsTraceUntilRemoved()
+    {
+        using var standIn = new NHubStandIn(IPAddress.Parse("127.0.0.40"));
+        standIn.Start();
+        using var connection = new ConnectionManager();
+        connection.ConfigureForDevice(NetworkDeviceFinder.FindDeviceInformation(standIn.Address));
+        var device = new nHubDevice(connection);
+        var setup = new SimulationSetup();
+        setup.AddSimulator(PortIndex.Out1, new NmeaReplaySimulator(TimeSpan.FromMilliseconds(20)) { Text = ["GPTXT,01,01,01,KEPT"] });
+        setup.AddSimulator(PortIndex.Out2, new NmeaReplaySimulator(TimeSpan.FromMilliseconds(20)) { Text = ["HEHDT,12.5,T"] });
+        setup.AddSimulator(PortIndex.Out2, new NullSimulator());
+
+        try
+        {
+            setup.Activate(connection);
+            var arrived = await device.ListenToTrace(PortIndex.Out2).FirstAsync().Timeout(TimeSpan.FromSeconds(5));
+            Assert.Equal(NmeaSentence.MakeTxString('$', "HEHDT,12.5,T").Replace("\r\n", "<CR><LF>"), arrived.AsPrintableString);
+
+            // Index 0 on Out2 is the heading replay, though it is the second simulation overall.
+            Assert.True(setup.TryRemoveSimulationOnPort(PortIndex.Out2, 0));
+            Assert.False(setup.TryRemoveSimulationOnPort(PortIndex.Out2, 1));
+            Assert.IsType<NullSimulator>(Assert.Single(setup.SimulatorsOnPort(PortIndex.Out2)).Source);
+            setup.Activate(connection);
+            await Task.Delay(100);
+
+            var kept = device.ListenToTrace(PortIndex.Out1).FirstAsync().Timeout(TimeSpan.FromSeconds(5));
+            var stopped = await device.ListenToTrace(PortIndex.Out2).TakeUntil(DateTimeOffset.Now.AddMilliseconds(300)).ToList();
+            Assert.Contains("KEPT", (await kept).AsPrintableString);
+            Assert.Empty(stopped);
+        }
+        finally
+        {
+            // With nothing left to run, activating again ends the last subscriptions; a send
+            // already under way finishes before the connection is disposed.
+            while (setup.TryRemoveSimulationOnPort(PortIndex.Out1, 0) | setup.TryRemoveSimulationOnPort(PortIndex.Out2, 0)) { }
+            setup.Activate(connection);
+            await Task.Delay(50);
+        }
     }
 }
