@@ -30,6 +30,7 @@ public partial class MainWindow : Window
     private void AddVersionToTitle()
     {
         Version? version = Assembly.GetExecutingAssembly().GetName().Version;
+        Title = $"{_vm.ProductName} {version}";
     }
 
     private void WindowLoaded(object sender, RoutedEventArgs e)

@@ -39,14 +39,14 @@ namespace HubSet
             get
             {
                 // The first entry carries PortIndex.None, offered as "Disable".
-                yield return new ComboBoxItem { Tag = PortIndex.None, Content = "Disable" };
+                yield return new ComboBoxItem { Tag = PortIndex.Invalid, Content = "Disable" };
 
                 // Only these ports are offered as relay sources; Port12 to Port14 are left out of
                 // the list.
                 foreach (var port in new[]{
-                    PortIndex.Port0, PortIndex.Port1, PortIndex.Port2, PortIndex.Port3, PortIndex.Port4, PortIndex.Port5,
-                    PortIndex.Port6, PortIndex.Port7, PortIndex.Port8, PortIndex.Port9, PortIndex.Port10,
-                    PortIndex.Port11, PortIndex.Port15, PortIndex.Port16 })
+                    PortIndex.In1, PortIndex.In2, PortIndex.In3, PortIndex.In4, PortIndex.In5, PortIndex.In6,
+                    PortIndex.Out1, PortIndex.Out2, PortIndex.Out3, PortIndex.Out4, PortIndex.Out5,
+                    PortIndex.Out6, PortIndex.EthernetIn, PortIndex.EthernetOut })
                 {
                     yield return new ComboBoxItem { Tag = port, Content = PortUtilities.GetPortName(port) };
                 }

@@ -72,7 +72,7 @@ namespace HubSet
         {
             get
             {
-                yield return new ComboBoxItem { Tag = PortIndex.None, Content = "Not Backup" };
+                yield return new ComboBoxItem { Tag = PortIndex.Invalid, Content = "Not Backup" };
                 // Backup candidates are ports 0 to 5, the same range for which ShowBackupControls
                 // shows the controls.
                 for (int i = 0; i < 6; i++)

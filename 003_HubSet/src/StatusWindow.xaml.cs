@@ -101,21 +101,12 @@ namespace HubSet
             }
 
             _columnIndices = [
-                PortIndex.Aux, // 0
-                PortIndex.BulkSpeed, // 1
-                PortIndex.CPU, // 2
-                PortIndex.HighSpeed, // 3
-                PortIndex.Internal1, // 4
-                PortIndex.Port1, // 5
-                PortIndex.Port2, // 6
-                PortIndex.Port3, // 7
-                PortIndex.Port4, // 8
-                PortIndex.Port5, // 9
-                PortIndex.Port6, // 10
-                PortIndex.Port7, // 11
-                PortIndex.USBUUT, // 13
-                PortIndex.UUTPower, // 15
-                PortIndex.Uart // 16
+                PortIndex.In1, PortIndex.In2, PortIndex.In3,
+                PortIndex.In4, PortIndex.In5, PortIndex.In6,
+                PortIndex.Out1, PortIndex.Out2, PortIndex.Out3,
+                PortIndex.Out4, PortIndex.Out5, PortIndex.Out6,
+                PortIndex.Nmea2000In, PortIndex.Nmea2000Out,
+                PortIndex.EthernetIn, PortIndex.EthernetOut
             ];
             BuildRowFields(false);
         }

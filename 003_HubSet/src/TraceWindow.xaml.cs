@@ -58,6 +58,20 @@ namespace HubSet
         }
 
         private async void RequestDeviceInfo_Click(object sender, RoutedEventArgs e) => await ViewModel.RequestDeviceInfo();
+
+        private void SentenceList_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e) =>
+            ViewModel.SentenceDoubleClicked(SentenceList.SelectedItem as NmeaMessageRecord);
+
+        private void AisTargetList_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e) =>
+            ViewModel.AisTargetDoubleClicked(AisTargetList.SelectedItem as AisTarget);
+
+        private void SimulationList_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e) =>
+            ViewModel.SimulationDoubleClicked(this, SimulationList.SelectedItem as SimulationEntry);
+
+        // SelectedDevice raises no change notice, so the label box is re-read when the selection
+        // moves.
+        private void DeviceList_SelectionChanged(object sender, SelectionChangedEventArgs e) =>
+            DeviceLabelCombo.GetBindingExpression(System.Windows.Controls.Primitives.Selector.SelectedItemProperty)?.UpdateTarget();
     }
 
     internal sealed class TraceWindowViewModel : INotifyPropertyChanged, IDisposable
@@ -157,7 +171,7 @@ namespace HubSet
         private void ProcessAisSentence(ITraceRecord record)
         {
             if (record.AsMessage is not NmeaSentence sentence) return;
-            if (_aisDecoder.ProcessReceivedSentence(sentence) == AisDecoderResult.DecodedSentence)
+            if (_aisDecoder.ProcessReceivedSentence(sentence) == AisDecoderResult.ProcessedMessage)
             {
                 // Only a fully decoded sentence refreshes the target list; other results leave it
                 // as it is.
@@ -454,13 +468,13 @@ namespace HubSet
             // A broadcast request goes out first, and the one-second wait lets replies fill the
             // address table. Then each known device is asked individually, 50 ms apart. All
             // requests go to Port14 whatever port this window shows.
-            nHubDevice.TransmitData(PortIndex.Port14_MultiplexedNmea2000Simulator, N2K.MakePgnRequest(254, 255, 60928).ToArray());
+            nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928).ToArray());
             await Task.Delay(1000);
 
             foreach (var addr in _addressTable.Devices)
             {
                 var toSend = N2K.MakePgnRequest(254, addr.Address, 126996);
-                nHubDevice.TransmitData(PortIndex.Port14_MultiplexedNmea2000Simulator, toSend);
+                nHubDevice.TransmitData(PortIndex.Nmea2000Out, toSend);
                 await Task.Delay(50);
             }
         }

@@ -60,7 +60,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
     {
         get
         {
-            if (ProductType == ProductType.eNHub440)
+            if (ProductType == ProductType.nHubMini)
             {
                 // A 12-character NFC MAC is split into six colon-separated pairs, so 0011AABBCCDD
                 // becomes 00:11:AA:BB:CC:DD. Any other length is shown unchanged. Without NFC
@@ -384,7 +384,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         // Update the output mask of direct outputs tied to this input
         for (int i = 0; i < 6; i++)
         {
-            var portIndex = (PortIndex)((int)PortIndex.P1 + i);
+            var portIndex = (PortIndex)((int)PortIndex.In1 + i);
             if (portIndex != input && 
                 (_sysConfig.GetPortConfig(portIndex).BackupForInput == input ||
                  subConfig.BackupForInput == portIndex))
@@ -476,7 +476,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
             if (!DeviceFound)
                 return "Hardware: Not connected";
             List<string> info = [$"Hardware: {ProductType}"];
-            if (DeviceInformation.ProductType == ProductType.eNHub440)
+            if (DeviceInformation.ProductType == ProductType.nHubMini)
             {
                 // PcbRevision is in tenths, so 23 shows as "2.3".
                 info.Add($"HwVer: {SystemInfo.PcbRevision / 10.0f:f1}");

@@ -13,7 +13,7 @@ namespace nHubLib
         /// Returns the display label for a port; any value not listed, including one added to the
         /// enum later, throws ArgumentOutOfRangeException.
         /// </summary>
-        public static string GetPortName(PortIndex index)
+        public static string GetPortName(this PortIndex index)
         {
             return index switch
             {
