@@ -19,6 +19,11 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         DataContext = _vm = new MainWindowViewModel();
+        _vm.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(MainWindowViewModel.PortStatusLive))
+                HubView.FollowConnection(_vm.PortStatusLive);
+        };
         // Polls for the hub once a second, starting only after the window has loaded.
         _updateTimer = new DispatcherTimer();
         _updateTimer.Tick += updateTimerTick;

@@ -1,7 +1,6 @@
-using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Configuration;
 using System.IO;
-using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
@@ -15,33 +14,20 @@ namespace HubSet;
 
 /// <summary>
 /// Joins MainWindow to UIContext: the connection (USB and NFC found by polling, network by
-/// address), the configuration (send, settings files, reset, routing between the port boxes),
-/// firmware, self test, reports and the application window. Built on the UI thread.
+/// address), the configuration (send, settings files, reset), firmware, self test, snapshot,
+/// reports and the application window; USBHubUI shows the ports and their routing. Built on the
+/// UI thread.
 /// </summary>
 public sealed class MainWindowViewModel : INotifyPropertyChanged
 {
     /// <summary>
-    /// The ports shown without a connected application: those GetAllPortStatus marks present
-    /// below build 120.
+    /// Where xUpdateManager finds Versions.json and the installers: the UpdateSiteUrl setting in
+    /// App.config.
     /// </summary>
-    private static readonly PortIndex[] _defaultPorts =
-    [
-        PortIndex.In1, PortIndex.In2, PortIndex.In3, PortIndex.In4, PortIndex.In5, PortIndex.In6,
-        PortIndex.Out1, PortIndex.Out2, PortIndex.Out3, PortIndex.Out4, PortIndex.Out5, PortIndex.Out6,
-        PortIndex.Nmea2000In, PortIndex.Nmea2000Out, PortIndex.EthernetIn, PortIndex.EthernetOut
-    ];
-
-    /// <summary>
-    /// Where xUpdateManager finds Versions.json and the installers. This is a placeholder: set it to
-    /// the real update site before release.
-    /// </summary>
-    private const string UpdateSiteUrl = "https://updates.example.com/hubset/";
+    private static string UpdateSiteUrl => ConfigurationManager.AppSettings["UpdateSiteUrl"] ?? "";
 
     private readonly UIContext _context = UIContext.Instance;
     private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
-    private readonly Dictionary<PortIndex, SinglePortBox> _portBoxes = [];
-    private IDisposable? _statusSubscription;
-    private PortIndex _selectedInput = PortIndex.Invalid;
     private bool _firmwareFilterOverride;
     private bool _upgrading;
     private CancellationTokenSource _snapshotCancellation = new();
@@ -55,23 +41,21 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
         SendToDeviceCommand = new DelegateCommand(_context.SendConfigToDevice);
         LoadSettingsCommand = new DelegateCommand(LoadSettings);
         SaveSettingsCommand = new DelegateCommand(SaveSettings);
-        SaveReportCommand = new DelegateCommand(SaveReport, () => Capabilities.AllowDocumentationSave);
+        SaveReportCommand = new DelegateCommand(SaveReport);
         PortStatusCommand = new DelegateCommand(() => USBHubUI.ShowStatistics(_context), () => ApplicationConnected);
         WriteFirmwareCommand = new AsyncDelegateCommand(() => RunUpgrade(_context.WriteFirmwareAsync, SelectedFirmware), () => SelectedFirmware != null);
-        WriteBootloaderCommand = new AsyncDelegateCommand(() => RunUpgrade(_context.WriteBootloaderAsync, _context.Firmware.Bootloader()), () => Capabilities.AllowBootloaderUpdate);
-        WriteDisplayFirmwareCommand = new AsyncDelegateCommand(() => RunUpgrade(_context.WriteDisplayFirmwareAsync, _context.Firmware.DisplayFirmware()), () => Capabilities.AllowNDisplayUpdate);
+        WriteBootloaderCommand = new AsyncDelegateCommand(() => RunUpgrade(_context.WriteBootloaderAsync, _context.Firmware.Bootloader()));
+        WriteDisplayFirmwareCommand = new AsyncDelegateCommand(() => RunUpgrade(_context.WriteDisplayFirmwareAsync, _context.Firmware.DisplayFirmware()));
         ConfirmUpgradeCommand = new DelegateCommand(_context.ConfirmFirmwareUpdate, () => _context.ConnectedViaUdp);
-        ConnectNetworkCommand = new AsyncDelegateCommand(() => _context.ConnectToNetworkDevice(NetworkAddress), () => Capabilities.AllowNetworkConnection);
+        ConnectNetworkCommand = new AsyncDelegateCommand(() => _context.ConnectToNetworkDevice(NetworkAddress));
         DisconnectNetworkCommand = new DelegateCommand(_context.DisconnectNetwork, () => _context.ConnectedViaUdp);
-        SelfTestCommand = new AsyncDelegateCommand(RunSelfTest, () => Capabilities.ShowSelfTestPage && ApplicationConnected);
+        SelfTestCommand = new AsyncDelegateCommand(RunSelfTest, () => ApplicationConnected);
         SnapshotCommand = new AsyncDelegateCommand(TakeSnapshot, () => ApplicationConnected);
         CancelSnapshotCommand = new DelegateCommand(() => _snapshotCancellation.Cancel());
-        ApplicationWindowCommand = new DelegateCommand(ShowApplicationWindow, () => _context.ApplicationHasWindow);
+        ApplicationWindowCommand = new DelegateCommand(() => _context.CreateApplicationWindow()?.ShowDialog(), () => _context.ApplicationHasWindow);
         RebootCommand = new DelegateCommand(_context.RebootDevice, () => _context.DeviceFound);
 
-        RelayBox.ConfigureButtonClicked += (_, e) => USBHubUI.ConfigureRelay(_context, e.RelayNumber);
         _context.PropertyChanged += ContextPropertyChanged;
-        ShowPorts(_defaultPorts);
     }
 
     public DelegateCommand SendToDeviceCommand { get; }
@@ -91,13 +75,14 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
     public DelegateCommand ApplicationWindowCommand { get; }
     public DelegateCommand RebootCommand { get; }
 
-    private IEditorCapabilities Capabilities => _context.Firmware.GetCapabilities();
+    /// <summary>
+    /// The main window shows a job's controls only where the firmware library allows it.
+    /// </summary>
+    public IEditorCapabilities Capabilities => _context.Firmware.GetCapabilities();
 
     private bool ApplicationConnected => _context.DeviceFound && !_context.BootloaderRunning;
 
     public string ProductName => Capabilities.ProductName;
-
-    public bool AllowWebUpdate => Capabilities.AllowWebUpdate;
 
     public bool ConfigNeedsSaving => _context.ConfigNeedsSaving;
 
@@ -169,25 +154,19 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
         }
     }
 
-    public ObservableCollection<SinglePortBox> InputPorts { get; } = [];
-    public ObservableCollection<SinglePortBox> OutputPorts { get; } = [];
-    public RelayOutBox RelayBox { get; } = new();
+    /// <summary>
+    /// The port boxes show live status while an application is connected, except during an
+    /// upgrade, which disconnects and reconnects the device.
+    /// </summary>
+    public bool PortStatusLive => ApplicationConnected && !_upgrading;
 
     /// <summary>
-    /// Polls UIContext, then follows the connection: a connected application shows its present
-    /// ports with live status, anything else the default ports.
+    /// Polls UIContext; the port boxes then follow PortStatusLive.
     /// </summary>
     public void CheckForConnection()
     {
         _context.CheckForConnection();
-        var live = ApplicationConnected && !_upgrading;
-        if (live == (_statusSubscription is not null))
-            return;
-        StopStatusUpdates();
-        if (live)
-            StartStatusUpdates();
-        else
-            ShowPorts(_defaultPorts);
+        OnPropertyChanged(nameof(PortStatusLive));
     }
 
     public void ResetSettings() => _context.ResetConfigToDefault();
@@ -216,93 +195,9 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
 
     private void ContextPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        // A network connection reads the configuration on a worker thread, and the port boxes
-        // must be touched on the UI thread.
-        _dispatcher.Invoke(() =>
-        {
-            OnPropertyChanged(e.PropertyName);
-            RefreshPorts();
-        });
-    }
-
-    private void ShowPorts(IEnumerable<PortIndex> ports)
-    {
-        _portBoxes.Clear();
-        InputPorts.Clear();
-        OutputPorts.Clear();
-        _selectedInput = PortIndex.Invalid;
-        foreach (var port in ports)
-        {
-            var box = new SinglePortBox(port);
-            box.SelectClicked += PortSelectClicked;
-            box.ConfigureButtonClicked += (_, e) =>
-            {
-                if (USBHubUI.ConfigurePort(_context, e.PortIndex))
-                    RefreshPorts();
-            };
-            box.TraceButtonClicked += (_, e) => USBHubUI.ShowTrace(_context, e.PortIndex);
-            USBHubUI.AddPortMenu(_context, box);
-            _portBoxes[port] = box;
-            (port.IsOutput() ? OutputPorts : InputPorts).Add(box);
-        }
-        RefreshPorts();
-    }
-
-    /// <summary>
-    /// The selected input is highlighted together with every output it is routed to.
-    /// </summary>
-    private void RefreshPorts()
-    {
-        foreach (var (port, box) in _portBoxes)
-        {
-            var selected = port == _selectedInput ||
-                           (_selectedInput != PortIndex.Invalid && port.IsOutput() &&
-                            _context.RouteIsActive(_selectedInput, port) != RouteType.NoRoute);
-            box.UpdateConfig(_context.Configuration.GetPortConfig(port), selected);
-        }
-    }
-
-    /// <summary>
-    /// Clicking an input selects it (again: deselects it); clicking an output then switches the
-    /// route from the selected input to that output on or off.
-    /// </summary>
-    private void PortSelectClicked(object? sender, PortClickEventArgs e)
-    {
-        if (!e.PortIndex.IsOutput())
-            _selectedInput = _selectedInput == e.PortIndex ? PortIndex.Invalid : e.PortIndex;
-        else if (_selectedInput != PortIndex.Invalid)
-            _context.ToggleOutputEnable(_selectedInput, e.PortIndex);
-        RefreshPorts();
-    }
-
-    private void StartStatusUpdates()
-    {
-        // A failed read ends the subscription; the next connection check starts a new one.
-        _statusSubscription = new nHubDevice(_context.ConnectionManager).PortStatusObservable
-                                    .ObserveOn(SynchronizationContext.Current!)
-                                    .Subscribe(ShowPortStatus, _ => StopStatusUpdates());
-    }
-
-    private void StopStatusUpdates()
-    {
-        _statusSubscription?.Dispose();
-        _statusSubscription = null;
-    }
-
-    /// <summary>
-    /// The boxes follow the ports the device reports present; a status without any (no link)
-    /// leaves them as they are.
-    /// </summary>
-    private void ShowPortStatus(IReadOnlyDictionary<PortIndex, PortStatus> status)
-    {
-        var present = status.Where(s => s.Value.physicallyPresent).Select(s => s.Key).ToList();
-        if (present.Count > 0 && !present.SequenceEqual(_portBoxes.Keys))
-            ShowPorts(present);
-        foreach (var (port, box) in _portBoxes)
-        {
-            if (status.TryGetValue(port, out var portStatus))
-                box.UpdateStatus(_context.Configuration.GetPortConfig(port), portStatus);
-        }
+        // A network connection reads the configuration on a worker thread, and bindings are
+        // raised on the UI thread.
+        _dispatcher.Invoke(() => OnPropertyChanged(e.PropertyName));
     }
 
     private const string SettingsFileFilter = "nHub settings (*.json)|*.json|All files (*.*)|*.*";
@@ -333,7 +228,7 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Status polling stops for the upgrade, which disconnects and reconnects the device.
+    /// Port status polling stops for the upgrade, which disconnects and reconnects the device.
     /// </summary>
     private async Task RunUpgrade(Func<FirmwareEntry, Progress<ProgressReport>?, Task> upgrade, FirmwareEntry? entry)
     {
@@ -343,7 +238,7 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
             return;
         }
         _upgrading = true;
-        StopStatusUpdates();
+        OnPropertyChanged(nameof(PortStatusLive));
         try
         {
             await upgrade(entry, new Progress<ProgressReport>(report =>
@@ -384,14 +279,6 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
         var dialog = new SaveFileDialog { Filter = "Text files (*.txt)|*.txt", DefaultExt = "txt" };
         if (dialog.ShowDialog() == true)
             File.WriteAllText(dialog.FileName, snapshot);
-    }
-
-    private void ShowApplicationWindow()
-    {
-        _context.CreateApplicationWindow()?.ShowDialog();
-        // The window may have changed the configuration.
-        OnPropertyChanged(nameof(ConfigNeedsSaving));
-        RefreshPorts();
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

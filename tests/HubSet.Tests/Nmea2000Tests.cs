@@ -24,7 +24,7 @@ public class Nmea2000Tests
         return buffer;
     }
 
-    private static List<ITraceRecord> Read(IEnumerable<byte[]> frames, int missing = 0)
+    internal static List<ITraceRecord> Read(IEnumerable<byte[]> frames, int missing = 0)
     {
         var reader = new N2KTraceReader();
         reader.AddNewData(TraceBuffer(frames, missing));
