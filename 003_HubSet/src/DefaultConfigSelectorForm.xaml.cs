@@ -22,11 +22,21 @@ public partial class DefaultConfigSelectorForm : Window, INotifyPropertyChanged
         DataContext = this;
     }
 
+    private readonly FirmwareEntry _firmwareImage = null!;
+
     /// <summary>
-    /// Must be set in the object initializer, because ConfigItems reads it as soon as the combo
-    /// binds.
+    /// Must be set in the object initializer. The combo binds to ConfigItems in the constructor,
+    /// before this is set, so setting it raises ConfigItems for the combo to read again.
     /// </summary>
-    public required FirmwareEntry FirmwareImage { get; init; }
+    public required FirmwareEntry FirmwareImage
+    {
+        get => _firmwareImage;
+        init
+        {
+            _firmwareImage = value;
+            OnPropertyChanged(nameof(ConfigItems));
+        }
+    }
 
     public IEnumerable<ConfigBuilder> ConfigItems => FirmwareImage.ConfigBuilders;
 

@@ -19,6 +19,9 @@ public class FirmwareLibraryFinderTests
         Assert.Contains(library.Entries, e => e.Tag == "AISGATE1");
         Assert.Contains(library.Entries, e => e.Tag == "NELSCAN");
         Assert.Contains(library.Entries, e => e.Tag == "IEC_HUB");
+        var aisFirst = new CombinedFirmwareLibrary(library.Libraries.OrderBy(lib => lib.GetType().Name));
+        Assert.Equal("AISFirmwareLibrary", aisFirst.Libraries[0].GetType().Name);
+        Assert.IsType<HubSetCapabilities>(aisFirst.GetCapabilities());
     }
 
     [Fact]

@@ -87,6 +87,8 @@ public class FirmwareRepositoryTests
         Assert.Equal(["OP50_P", "OP50_S", "MFD_P", "MFD_S"], iec.Nmea2000.DeviceLabels);
         Assert.Equal(("TO FLIR", "FROM AIS", 38400), (iec.Output1.Label, iec.Input1.Label, iec.Input1.BaudRate));
         Assert.Equal(IP2Uint("172.16.1.9"), Default(library, "RASP").Ethernet.IpAddress);
+        // The entries whose tags CreateApplicationWindow builds a window for.
+        Assert.Equal(["DEAD_RECKON", "IEC_HUB"], library.Entries.Where(e => e.HasApplicationWindow).Select(e => e.Tag));
     }
 
     [Fact]

@@ -2,7 +2,8 @@ namespace nHubLib.Firmware;
 
 /// <summary>
 /// Several firmware libraries seen as one: the entries of all of them, in library order. The
-/// bootloader, display firmware and capabilities come from the first library that has them (a library may return null for one it lacks).
+/// bootloader and display firmware come from the first library that has them (a library may return null for one it lacks).
+/// The capabilities are HubSet's own, whichever library comes first.
 /// </summary>
 public class CombinedFirmwareLibrary(IEnumerable<IFirmwareLibrary> libraries) : IFirmwareLibrary
 {
@@ -16,5 +17,5 @@ public class CombinedFirmwareLibrary(IEnumerable<IFirmwareLibrary> libraries) : 
     public FirmwareEntry DisplayFirmware() =>
         Libraries.Select(lib => lib.DisplayFirmware()).FirstOrDefault(fw => fw is { IsValid: true }) ?? new NullFirmwareEntry();
 
-    public IEditorCapabilities GetCapabilities() => Libraries.First().GetCapabilities();
+    public IEditorCapabilities GetCapabilities() => new HubSetCapabilities();
 }

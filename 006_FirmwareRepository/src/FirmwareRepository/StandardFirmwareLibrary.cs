@@ -108,6 +108,7 @@ namespace FirmwareRepository
                 Name = "APNT Trials",
                 ImageB = LoadResource("nHub_DeadReckon"),
                 ImageC = LoadResource("nHubC_DeadReckon"),
+                HasApplicationWindow = true,
                 Notes = "IN1: Thales RS1,  IN3: Anschütz RS6,  IN6: Backup GPS\n" +
                         "OUT1: Thales GPS, OUT2: Thales VBW/HDT\n" +
                         "OUT3: Anschütz GPS, OUT4: Anschütz VBW/HDT\n" +

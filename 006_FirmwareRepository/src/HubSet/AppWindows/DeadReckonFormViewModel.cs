@@ -117,6 +117,7 @@ public sealed class DeadReckonFormViewModel : INotifyPropertyChanged, IDisposabl
         _systemConfig               =   config;
         DeadReckonConfig astern     =   new (config.ApplicationDataBlock);
         LogThreshold                =   astern.LogThreshold;
+        OnPropertyChanged(nameof(LogThreshold));
         foreach (var mapEntry in astern.SpeedMap)
         {
             // Entries that are not valid are dropped, so the table can hold fewer points than the
