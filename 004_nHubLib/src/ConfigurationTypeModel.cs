@@ -146,11 +146,10 @@ namespace nHubLib
 					}
 				}
 				{
+					// The timeout is written even when 0, since a missing field 7 reads back as
+					// the constructor's 3000.
 					var val = value.ActivityTimeoutMilliseconds;
-					if (val != default(int))
-					{
-						state.WriteInt32Varint(7, val);
-					}
+					state.WriteInt32Varint(7, val);
 				}
 				state.WriteString(8, value.PrinterOutputFormat);
 				{
@@ -277,11 +276,10 @@ namespace nHubLib
 				}
 				state.WriteString(5, value.Label);
 				{
+					// The timeout is written even when 0, since a missing field 7 reads back as
+					// the constructor's 3000.
 					var val = value.ActivityTimeoutMilliseconds;
-					if (val != default(int))
-					{
-						state.WriteInt32Varint(7, val);
-					}
+					state.WriteInt32Varint(7, val);
 				}
 			}
 

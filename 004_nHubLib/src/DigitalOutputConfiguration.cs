@@ -39,6 +39,6 @@ public class DigitalOutputConfiguration
     /// Inactivity timeout in milliseconds
     /// At expiry, a new reconciled message is sent
     /// </summary>
-    [ProtoMember(7)]
+    [ProtoMember(7, IsRequired = true)]
     public int ActivityTimeoutMilliseconds { get; set; }
 }

@@ -20,7 +20,7 @@ namespace nHubLib
             UdpRemoteIpAddress = ParseIp("255.255.255.255");
             TcpListeningPort = 23;
             ActivityTimeoutMilliseconds = 3000;
-            OutputMask = 0;
+            OutputMask = 0xFFFFFFFF;
             // Invalid means this port backs up no input, so IsBackup reads false.
             BackupForInput = PortIndex.Invalid;
         }

@@ -13,6 +13,9 @@ public class ConfigurationTests
         config.Input3.Label = "GPS";
         config.Input3.OutputMask = PortUtilities.CreateOutputMask(PortIndex.Out2);
         config.Input4.BackupForInput = PortIndex.In3;
+        config.Input5.OutputMask = uint.MaxValue;
+        config.Relay1.ActivityTimeoutMilliseconds = 0;
+        config.Input6.ActivityTimeoutMilliseconds = 0;
         config.Ethernet.UdpListeningPort = 2000;
         config.Nmea2000.SetDeviceLabel(1, "Plotter");
         config.Nmea2000.SetKnownDevice(1, 0x1234_5678_9ABC_DEF0);
@@ -29,6 +32,8 @@ public class ConfigurationTests
         Assert.Equal(38400, actual.Input3.BaudRate);
         Assert.Equal("GPS", actual.Input3.Label);
         Assert.Equal(expected.Input3.OutputMask, actual.Input3.OutputMask);
+        Assert.Equal(uint.MaxValue, actual.Input5.OutputMask);
+        Assert.Equal((0, 0), (actual.Relay1.ActivityTimeoutMilliseconds, actual.Input6.ActivityTimeoutMilliseconds));
         Assert.Equal(PortIndex.In3, actual.Input4.BackupForInput);
         Assert.Equal(PortIndex.Invalid, actual.Input5.BackupForInput);
         Assert.Equal(4800, actual.Output1.BaudRate);
@@ -72,9 +77,9 @@ public class ConfigurationTests
         var config = new SystemConfiguration();
         config.GetPortConfig(PortIndex.In2).OutputMask ^= PortUtilities.CreateOutputMask(PortIndex.Out5);
 
-        Assert.Equal(1u << 4, config.Input2.OutputMask);
+        Assert.Equal(~(1u << 4), config.Input2.OutputMask);
         Assert.All(PortUtilities.AllNHubPorts.Where(port => port != PortIndex.In2 && !port.IsNmea2000() && !port.IsEthernet()),
-                   port => Assert.Equal(0u, config.GetPortConfig(port).OutputMask));
+                   port => Assert.Equal(uint.MaxValue, config.GetPortConfig(port).OutputMask));
         Assert.Same(config.MiniUart23, config.GetPortConfig(PortIndex.MiniUart23Rx));
         Assert.Same(config.GetPortConfig(PortIndex.MiniUart23Rx), config.GetPortConfig(PortIndex.MiniUart23Tx));
         Assert.Same(config.Nmea2000, config.GetPortConfig(PortIndex.Nmea2000Out));

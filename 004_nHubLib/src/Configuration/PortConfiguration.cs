@@ -14,9 +14,9 @@ namespace nHubLib.Configuration
         {
             BaudRate = 4800;
             ActivityTimeoutMilliseconds = 3000;
-            // The constructor sets OutputMask to 0, while DefaultValue names all ones. A value
-            // equal to the DefaultValue may be left out of the serialized form.
-            OutputMask = 0u;
+            // OutputMask starts at its DefaultValue, all ones: that value is left out of the
+            // serialized form, so a missing field must read back as all ones.
+            OutputMask = unchecked((uint)-1);
             BackupForInput = PortIndex.Invalid;
         }
 
@@ -49,7 +49,7 @@ namespace nHubLib.Configuration
         [DefaultValue(PortIndex.Invalid)]
         public PortIndex BackupForInput { get; set; }
 
-        [ProtoMember(7)]
+        [ProtoMember(7, IsRequired = true)]
         public int ActivityTimeoutMilliseconds { get; set; }
 
         [ProtoMember(8)]
