@@ -160,9 +160,9 @@ namespace nHubLib
 
         private double DoubleSafeParse(string token)
         {
-            // Tokens that are not numbers, including empty ones, read as 0. Parsing uses the
-            // current culture.
-            return double.TryParse(token, out var result) ? result : 0.0;
+            // Tokens that are not numbers, including empty ones, read as 0. NMEA decimals always
+            // use a dot, so parsing uses the invariant culture.
+            return double.TryParse(token, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result) ? result : 0.0;
         }
 
         public double SafeDoubleToken(int index)

@@ -206,10 +206,12 @@ namespace nHubLib
             catch (System.IO.IOException)
             {
                 _connectionManager.ReportIoException();
+                throw;
             }
             catch (System.Net.Sockets.SocketException)
             {
                 _connectionManager.ReportIoException();
+                throw;
             }
 
         }

@@ -43,9 +43,11 @@ public class AisDecoderTests
         var position = Armour((1, 6), (0, 2), (mmsi, 30), (0, 4), (0, 8), (102, 10), (1, 1),
             ((long)(-45.25 * 600000) & 0xFFFFFFF, 28), ((long)(-12.5 * 600000) & 0x7FFFFFF, 27), (2713, 12), (271, 9), (30, 6));
         var staticData = Armour([(5, 6), (0, 2), (mmsi, 30), (0, 2), (9134270, 30), .. Text("GBXY2", 7), .. Text("SEA BREEZE", 20)]);
-        var decoder = new AisDecoder();
+        var decoder = new AisDecoder { EnableTargetQueue = true };
 
         Assert.Equal(AisDecoderResult.ProcessedMessage, decoder.ProcessReceivedLine(Vdm(1, 1, position)));
+        Assert.True(decoder.TryDequeue(out var snapshot));
+        Assert.Equal((-12.5, 10.2, "A"), (Math.Round(snapshot.Location.Latitude, 6), Math.Round(snapshot.SOG, 4), snapshot.Type));
         Assert.Equal(AisDecoderResult.IncompleteMessage, decoder.ProcessReceivedLine(Vdm(2, 1, staticData[..30])));
         Assert.Equal(AisDecoderResult.ProcessedMessage, decoder.ProcessReceivedLine(Vdm(2, 2, staticData[30..])));
 
@@ -57,6 +59,16 @@ public class AisDecoderTests
         Assert.Equal(271.3, target.COG, 0.0001);
         Assert.Equal("SEA BREEZE", target.Name);
         Assert.Equal(9134270u, target.IMO);
+    }
+
+    [Fact]
+    public void PackedBinaryIgnoresTrailingBitsShortOfASixBitByte()
+    {
+        var decoder = new AisDecoder();
+
+        decoder.ProcessPackedBinary([0xFF, 0xFF, 0xFF, 0xFF]);
+
+        Assert.Equal(new byte[] { 63, 63, 63, 63, 63 }, decoder.GetDecodedBytes());
     }
 
     public static TheoryData<string, AisDecoderResult> Rejected => new()

@@ -81,6 +81,9 @@ public class DeviceJobTests
 
         Assert.Equal(("MUX_BUFFER", "Bridge"), (back.ApplicationTag, back.ProjectTitle));
         Assert.Equal((38400, config.Input2.OutputMask), (back.Input2.BaudRate, back.Input2.OutputMask));
+        // A write that the link fails is reported, not passed over as done.
+        hub.Connection.Disconnect();
+        Assert.Throws<IOException>(() => hub.Device.Reboot());
     }
 
     [Fact]
@@ -342,6 +345,12 @@ public class SystemSnapshotJobTests
         var finalStatus = report[report.IndexOf("Final status:")..];
         Assert.Contains($"{"bytesTransferred",25},{line.Length,10},", finalStatus);
         Assert.Contains("Snapshot bridge", finalStatus[finalStatus.IndexOf("Current Configuration")..]);
+
+        // A cancelled recording releases its trace subscriptions, so they no longer drain In1's trace.
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new SystemSnapshot(hub.Device).Record(TimeSpan.FromSeconds(2), new CancellationToken(true), progress));
+        hub.Device.TransmitData(PortIndex.In1, line);
+        await Task.Delay(300);
+        Assert.Contains(line.Replace("\r\n", "<CR><LF>"), string.Concat(Enumerable.Range(0, 5).SelectMany(_ => hub.Device.ReadTrace(PortIndex.In1)).Select(r => r.AsPrintableString)));
     }
 }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Buffers.Binary;
 using nHubLib;
 using nHubLib.NMEA2000;
@@ -124,7 +125,7 @@ public class Nmea2000Tests
         Assert.Equal((dynamic[0][8] >> 5) + 1 & 7, next[0][8] >> 5);
 
         var records = Read([N2K.MakePgnRequest(0xfe, 0x23, Pgn.ProductInformation), .. dynamic, .. next,
-                            .. N2KEngine.GenerateRapidUpdate(0x10, 3, 1500, 500, 7), .. N2KEngine.GenerateRudder(0x10, 0, 10),
+                            .. N2KEngine.GenerateRapidUpdate(0x10, 3, 1500, 150000, 7), .. N2KEngine.GenerateRudder(0x10, 0, 10),
                             .. N2KEngine.GenerateTransmissionParameters(0x10, 0, 1, 3.5, 70)])
             .Select(Message).ToList();
         Assert.Equal(6, records.Count);
@@ -135,16 +136,16 @@ public class Nmea2000Tests
 
         var engine = records[1].Message;
         Assert.Equal("16-127489-1", records[1].Key);
-        Assert.Equal([1UL, 2500, 3631, 35314, 1380, 12, 9000, 1200, 50, 0x0102, 0x0304, 0xFB, 40],
+        Assert.Equal([1UL, 2500, 3631, 35315, 1380, 127, 9000, 1200, 50, 0x0102, 0x0304, 0xFB, 40],
                      new[] { (0, 8), (8, 16), (24, 16), (40, 16), (56, 16), (72, 16), (88, 32), (120, 16), (136, 16), (160, 16), (176, 16), (192, 8), (200, 8) }
                          .Select(f => engine.GetBits(f.Item1, f.Item2)));
-        Assert.Equal((0xFFFFUL, 35314UL), (records[2].Message.GetBits(24, 16), records[2].Message.GetBits(40, 16)));
+        Assert.Equal((0xFFFFUL, 35315UL), (records[2].Message.GetBits(24, 16), records[2].Message.GetBits(40, 16)));
 
         var rapid = records[3].Message;
         Assert.Equal("16-127488-3", records[3].Key);
-        Assert.Equal((6000UL, 50000UL, 7UL), (rapid.GetBits(8, 16), rapid.GetBits(24, 16), rapid.GetBits(40, 8)));
+        Assert.Equal((6000UL, 1500UL, 7UL), (rapid.GetBits(8, 16), rapid.GetBits(24, 16), rapid.GetBits(40, 8)));
         Assert.Equal(1745UL, records[4].Message.GetBits(32, 16));
-        Assert.Equal((1UL, 3500UL, 34314UL), (records[5].Message.GetBits(8, 8), records[5].Message.GetBits(16, 16), records[5].Message.GetBits(32, 16)));
+        Assert.Equal((1UL, 3500UL, 34315UL), (records[5].Message.GetBits(8, 8), records[5].Message.GetBits(16, 16), records[5].Message.GetBits(32, 16)));
     }
 
     [Fact]
@@ -170,5 +171,24 @@ public class Nmea2000Tests
                      (s.Name, s.BitStart, s.BitLength, s.IsLittleEndian, s.IsSigned, s.Scale, s.Offset, s.Min, s.Max, s.Unit));
         Assert.False(DbcMessageDescriptor.TryParse(signal, out _));
         Assert.False(DbcSignalDescriptor.TryParse(message, out _));
+    }
+
+    [Fact]
+    public void ProtocolDecimalsParseWithADotUnderACommaCulture()
+    {
+        var saved = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (comma.NumberFormat.NumberDecimalSeparator, comma.NumberFormat.NumberGroupSeparator) = (",", ".");
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Assert.True(DbcSignalDescriptor.TryParse(" SG_ Rate : 0|16@1+ (0.125,-2.5) [0|8031.875] \"L/h\" Vector__XXX", out var s));
+            Assert.Equal((0.125, -2.5, 8031.875), (s.Scale, s.Offset, s.Max));
+            Assert.Equal(12.5, new NmeaSentence('$', "IIVHW,,T,,M,12.5,N").SafeDoubleToken(5));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 
@@ -38,8 +39,7 @@ public class DbcSignalDescriptor
         if (!match.Success)
             return false;
 
-        // double.Parse uses the current culture, so a culture with a comma decimal separator can
-        // throw on values such as "0.125".
+        // DBC numbers always use a dot, so they are parsed with the invariant culture.
         descriptor = new DbcSignalDescriptor
                      {
                          Name = match.Groups[1].Value,
@@ -47,10 +47,10 @@ public class DbcSignalDescriptor
                          BitLength = int.Parse(match.Groups[3].Value),
                          IsLittleEndian = match.Groups[4].Value == "1",
                          IsSigned = match.Groups[5].Value == "-",
-                         Scale = double.Parse(match.Groups[6].Value),
-                         Offset = double.Parse(match.Groups[7].Value),
-                         Min = double.Parse(match.Groups[8].Value),
-                         Max = double.Parse(match.Groups[9].Value),
+                         Scale = double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture),
+                         Offset = double.Parse(match.Groups[7].Value, CultureInfo.InvariantCulture),
+                         Min = double.Parse(match.Groups[8].Value, CultureInfo.InvariantCulture),
+                         Max = double.Parse(match.Groups[9].Value, CultureInfo.InvariantCulture),
                          Unit = match.Groups[10].Value
                      };
         return true;

@@ -35,8 +35,8 @@ public class SystemSnapshot
 
     /// <summary>
     /// The order matters: subscriptions open after the initial status and close before the trace is
-    /// written, so the trace covers only the wait. On cancellation the subscriptions are left open
-    /// and no report is returned.
+    /// written, so the trace covers only the wait. On cancellation the subscriptions are released
+    /// too, and no report is returned.
     /// </summary>
     public async Task<string> Record(TimeSpan duration, CancellationToken cancellation, IProgress<int> progress)
     {
@@ -57,9 +57,14 @@ public class SystemSnapshot
         
         SubscribeToAllPorts();;
 
-        await WaitForSnapshotDuration(duration, cancellation, progress);
-
-        ReleaseAllSubscriptions();
+        try
+        {
+            await WaitForSnapshotDuration(duration, cancellation, progress);
+        }
+        finally
+        {
+            ReleaseAllSubscriptions();
+        }
         
         AppendAllPortTrace(config);
         

@@ -226,18 +226,19 @@ namespace nHubLib.Trace
         }
 
         /// <summary>
-        /// Every call with the queue enabled enqueues a new snapshot, while the dictionary keeps
-        /// one shared target per MMSI whose DeltaT is the time since its previous packet, zero on
-        /// first sight.
+        /// Every call with the queue enabled enqueues a new snapshot, a copy of the target that
+        /// also replaces it in the dictionary, so the packet's fields are decoded into it and later
+        /// packets leave it as it was. The dictionary keeps one target per MMSI whose DeltaT is
+        /// the time since its previous packet, zero on first sight.
         /// </summary>
         private AisTarget AddOrCreateTarget(uint mmsi)
         {
+            var result = _targets.GetOrAdd(mmsi, key => new AisTarget { MMSI = key, Name = key.ToString() });
             if (this.EnableTargetQueue)
             {
-                _targetQueue.Enqueue(new AisTarget { MMSI = mmsi, Name = mmsi.ToString(), ArrivedAt = DateTime.UtcNow });
+                result = _targets[mmsi] = result.Copy();
+                _targetQueue.Enqueue(result);
             }
-
-            var result = _targets.GetOrAdd(mmsi, key => new AisTarget { MMSI = key, Name = key.ToString() });
 
             var pktArrivedAt = DateTime.UtcNow;
             if (result.ArrivedAt == default(DateTime))
@@ -418,7 +419,7 @@ namespace nHubLib.Trace
             // Trailing bits that do not fill a whole six-bit byte are ignored, e.g. 4 input bytes
             // give 32 bits and 5 six-bit bytes.
             _decodedBytes.AddRange(new byte[numBits / 6]);
-            for (var i = 0; i < numBits; ++i)
+            for (var i = 0; i < numBits / 6 * 6; ++i)
             {
                 var indexByte = message[i / 8];
                 var indexBit = i % 8;

@@ -37,6 +37,8 @@ namespace nHubLib.Trace
             _ => "Unknown repeat indicator",
         };
 
+        public AisTarget Copy() => (AisTarget)MemberwiseClone();
+
         public override string ToString()
         {
             return $"MMSI: {MMSI}, Location: {Location}, SOG: {SOG}, COG: {COG}, DeltaT: {FormattedDeltaT}, Distance: {FormattedDistance}";

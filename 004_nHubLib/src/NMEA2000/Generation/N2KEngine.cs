@@ -11,12 +11,11 @@ public class N2KEngine
 {
     private static void Write_DF18_FlowRate(Span<byte> destination, double litresPerHour)
     {
-        // Divides by 1000 and then multiplies by 1000, so the whole number of litres per hour is
-        // sent: 12.7 L/h is written as 12.
+        // One unit is 0.1 L/h: 12.7 L/h is written as 127.
         BinaryPrimitives.WriteInt16LittleEndian(destination,
                                                 double.IsNaN(litresPerHour)
                                                     ? short.MaxValue
-                                                    : (short)(litresPerHour / 1000 * 1000));
+                                                    : (short)(litresPerHour * 10));
     }
 
     private static void Write_DF29_Pressure(Span<byte> destination, double pressureBar)
@@ -34,13 +33,13 @@ public class N2KEngine
     private static void Write_DF38_Temperature(Span<byte> destination, double value)
     {
         BinaryPrimitives.WriteUInt16LittleEndian(destination,
-                                                 double.IsNaN(value) ? ushort.MaxValue : (ushort)((value + 273.14) * 10));
+                                                 double.IsNaN(value) ? ushort.MaxValue : (ushort)((value + 273.15) * 10));
     }
 
     private static void Write_DF39_Temperature(Span<byte> destination, double value)
     {
         BinaryPrimitives.WriteUInt16LittleEndian(destination,
-                                                 double.IsNaN(value) ? ushort.MaxValue : (ushort)((value + 273.14) * 100));
+                                                 double.IsNaN(value) ? ushort.MaxValue : (ushort)((value + 273.15) * 100));
     }
 
     private static void Write_DF67_Time(Span<byte> destination, TimeSpan time)
@@ -76,10 +75,10 @@ public class N2KEngine
         var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, 127488, 8);
         var body = packet.AsSpan(8);
         body[0] = instance;
-        // RPM is in 0.25 rpm steps and boost in 100 Pa steps when read as Pa×100/10000; the casts
-        // wrap for values out of range.
+        // RPM is in 0.25 rpm steps and boost in 100 Pa steps; the casts wrap for values out of
+        // range.
         BinaryPrimitives.WriteUInt16LittleEndian(body[1..], (ushort)(rpm * 4));
-        BinaryPrimitives.WriteUInt16LittleEndian(body[3..], (ushort)(boostPa * 100));
+        BinaryPrimitives.WriteUInt16LittleEndian(body[3..], (ushort)(boostPa / 100));
         body[5] = trimPercentage;
         yield return packet;
     }
