@@ -83,6 +83,9 @@ namespace nHubLib
         {
             var labelIndex = DeviceLabels.IndexOf(value);
             if (labelIndex < 0) return; // should never happen
+            // A device holds one label, so its old slot is cleared before the new one is set.
+            var oldIndex = KnownDevices.IndexOf(isoName);
+            if (oldIndex >= 0) KnownDevices[oldIndex] = 0;
             SetKnownDevice(labelIndex, isoName);
         }
     }

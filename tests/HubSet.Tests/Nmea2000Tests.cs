@@ -102,6 +102,8 @@ public class Nmea2000Tests
         Assert.Equal(("Garmin", "Navigation", "GPSMAP 8612", "5A1234", "Plotter"),
                      (devices[0].Manufacturer, devices[0].Class, devices[0].Description, devices[0].Serial, devices[0].DeviceLabel));
         Assert.Equal(("999", "Sensor Communication Interface", "-"), (devices[1].Manufacturer, devices[1].Class, devices[1].DeviceLabel));
+        configuration.AssignDeviceToLabel(PlotterName, "Depth");
+        Assert.Equal("Depth", configuration.GetDeviceLabel(PlotterName));
     }
 
     [Theory]

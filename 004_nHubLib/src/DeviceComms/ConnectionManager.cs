@@ -111,9 +111,10 @@ namespace nHubLib.DeviceComms
             {
                 try
                 {
-                    _deviceLink = new UsbDeviceLink(driveLetter);
-                    // If this throws IOException, the USB link is already assigned and is kept.
+                    // The drive is probed first, so an IOException leaves NullDeviceLink in place
+                    // and the next GetLink tries again.
                     UsbDeviceFinder.SafelyReadApplicationTag(driveLetter);
+                    _deviceLink = new UsbDeviceLink(driveLetter);
                 }
                 catch (IOException)
                 { }

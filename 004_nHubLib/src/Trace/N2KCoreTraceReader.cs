@@ -20,12 +20,13 @@ namespace nHubLib.Trace
         public void AddNewData(byte[] dataFromDevice)
         {
             var timestamp = DateTime.UtcNow;
-            _latestContentLength = BitConverter.ToUInt32(dataFromDevice, 0);
+            var contentLength = BitConverter.ToUInt32(dataFromDevice, 0);
             // Layout: content length at offset 0, total bytes the device produced at offset 4,
             // then 16-byte frame blocks from offset 8; a length larger than the buffer drops the
             // whole fetch.
-            if (_latestContentLength <= dataFromDevice.Length - 8)
+            if (contentLength <= dataFromDevice.Length - 8)
             {
+                _latestContentLength = contentLength;
                 _totalBytesSinceLastTraceFetch = BitConverter.ToUInt32(dataFromDevice, 4);
 
                 var frameHeaderLength = BinaryPrimitives.ReadUInt32LittleEndian(dataFromDevice.AsSpan(8, 4));
@@ -74,6 +75,8 @@ namespace nHubLib.Trace
             {
                 yield return new TextTraceRecord(Encoding.ASCII.GetBytes(@$"[{missingBytes} bytes of data are missing]"));
             }
+            // Each fetch's shortfall is reported once; a later call without a new fetch reports none.
+            _latestContentLength = _totalBytesSinceLastTraceFetch = 0;
         }
 
         public void Clear()

@@ -21,11 +21,12 @@ namespace nHubLib.Trace
         public void AddNewData(byte[] dataFromDevice)
         {
             var nextFrameTimestamp = DateTime.UtcNow;
-            _latestContentLength = BitConverter.ToUInt32(dataFromDevice, 0);
+            var contentLength = BitConverter.ToUInt32(dataFromDevice, 0);
             // The buffer is ignored entirely when its announced content length does not fit after
             // the 8-byte header.
-            if (_latestContentLength <= dataFromDevice.Length - 8)
+            if (contentLength <= dataFromDevice.Length - 8)
             {
+                _latestContentLength = contentLength;
                 _totalBytesSinceLastTraceFetch = BitConverter.ToUInt32(dataFromDevice, 4);
 
                 var frameHeaderLength = BinaryPrimitives.ReadUInt32LittleEndian(dataFromDevice.AsSpan(8, 4));
@@ -85,6 +86,8 @@ namespace nHubLib.Trace
             {
                 yield return new TextTraceRecord(Encoding.ASCII.GetBytes(@$"[{missingBytes} bytes of data are missing]"));
             }
+            // Each fetch's shortfall is reported once; a later call without a new fetch reports none.
+            _latestContentLength = _totalBytesSinceLastTraceFetch = 0;
         }
 
         public void Clear()

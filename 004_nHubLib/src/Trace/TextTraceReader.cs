@@ -79,6 +79,8 @@ namespace nHubLib.Trace
             {
                 result.Insert(0, new TextTraceRecord(Encoding.ASCII.GetBytes(@$"[{missingBytes} bytes of data are missing]")));
             }
+            // Each fetch's shortfall is reported once; a later call without a new fetch reports none.
+            _totalBytesSinceLastTraceFetch = 0;
 
             // Only bytes that ended up in records are removed; the unfinished line stays buffered.
             _traceData.RemoveRange(0, totalProcessedCount);

@@ -23,12 +23,13 @@ public class UdpDisplayLink : IDisposable
     public void Start()
     {
         var multicastIPAddress = IPAddress.Parse("239.1.1.87");
+        // Only a receiver binds to the port, and it accepts on any local interface. It binds
+        // before joining the group, as the join needs a bound socket on some platforms.
+        if (_receiver) _client.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
+
         // Start must run before SendPacket, otherwise _remoteEp is still null.
         _client.JoinMulticastGroup(multicastIPAddress);
         _remoteEp = new IPEndPoint(multicastIPAddress, _port);
-
-        // Only a receiver binds to the port, and it accepts on any local interface.
-        if (_receiver) _client.Client.Bind(new IPEndPoint(IPAddress.Any, _port));
     }
 
     public void SendPacket(byte[] packet)

@@ -25,6 +25,7 @@ namespace nHubLib.Utilities
 
         public void Dispose()
         {
+            _client.Dispose();
             GC.SuppressFinalize(this);
         }
 
@@ -54,7 +55,8 @@ namespace nHubLib.Utilities
         {
             if (version == null)
                 return new SemanticVersion(0, 0, 0);
-            return new(version.Major, version.Minor, version.Build);
+            // A two-part version has no build number (-1), which counts as patch 0.
+            return new(version.Major, version.Minor, Math.Max(version.Build, 0));
         }
 
         public async Task UpdateApp(IProgress<int> progress, CancellationToken ct)
@@ -70,10 +72,18 @@ namespace nHubLib.Utilities
             ProcessStartInfo startInfo = new() { FileName = installer, UseShellExecute = true };
             Process process = System.Diagnostics.Process.Start(startInfo);
 
-            while (process is not null && process.MainModule is null)
+            // An elevated or already finished installer cannot be inspected; either way it has
+            // started, so the wait ends.
+            try
             {
-                await Task.Delay(50, ct);
-                process.Refresh();
+                while (process is not null && process.MainModule is null)
+                {
+                    await Task.Delay(50, ct);
+                    process.Refresh();
+                }
+            }
+            catch (Exception e) when (e is System.ComponentModel.Win32Exception or InvalidOperationException)
+            {
             }
         }
 
@@ -86,11 +96,12 @@ namespace nHubLib.Utilities
 
             await using FileStream installerFile = File.Create(installerFilePath);
 
-            HttpResponseMessage response = await _client.GetAsync(_updateInfo.FutureReleaseEntry.FileName, HttpCompletionOption.ResponseHeadersRead);
+            using HttpResponseMessage response = await _client.GetAsync(_updateInfo.FutureReleaseEntry.FileName, HttpCompletionOption.ResponseHeadersRead);
+            response.EnsureSuccessStatusCode();
             long? contentLength = response.Content.Headers.ContentLength;
             long totalBytesRead = 0L;
 
-            Stream webStream = await response.Content.ReadAsStreamAsync();
+            await using Stream webStream = await response.Content.ReadAsStreamAsync();
 
             byte[] copyBuffer = new byte[64 * 1024];
             while (true)
