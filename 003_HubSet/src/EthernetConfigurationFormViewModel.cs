@@ -98,7 +98,8 @@ public class EthernetConfigurationFormViewModel
 
     private uint SafeSetIp(string value, uint existingAddress)
     {
-        if (IPAddress.TryParse(value, out IPAddress? ip))
+        // Only an IPv4 address fits the uint; anything else keeps the existing address.
+        if (IPAddress.TryParse(value, out IPAddress? ip) && ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
             return BitConverter.ToUInt32(ip.GetAddressBytes());
             
         return existingAddress;

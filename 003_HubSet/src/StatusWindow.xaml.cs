@@ -89,8 +89,9 @@ namespace HubSet
         private void BuildStructure()
         {
             // Firmware 120 and later reports the ports itself, so only physically present ports
-            // become columns. Older firmware uses the fixed list below.
-            if (_device.GetSystemInfo().FirmwareVersion >= 120)
+            // become columns. Older firmware, or no device (the parameterless constructor), uses
+            // the fixed list below.
+            if (_device?.GetSystemInfo().FirmwareVersion >= 120)
             {
                 _columnIndices = _device.GetAllPortStatus()
                                         .Where(status => status.Value.physicallyPresent)

@@ -113,7 +113,15 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
             _connectionManager.ConfigureForDevice(d);
             _knownDeviceInformation = d;
             if (DeviceInformation.IsApplication)
-                ReadConfigurationFromDevice();
+            {
+                // A configuration that cannot be read leaves no device found, so the previous
+                // device's configuration is never taken for this one's; the next check tries again.
+                if (!ReadConfigurationFromDevice())
+                {
+                    _connectionManager.Disconnect();
+                    return false;
+                }
+            }
             else
                 _connectionManager.GetLink(); // Ensure link is still correct if just in bootloader
             return true;
@@ -121,7 +129,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         return false;
     }
     
-    private void ReadConfigurationFromDevice()
+    private bool ReadConfigurationFromDevice()
     {
         // Retry a few times as transient timeouts during device startup (without link) are possible
         for (var i = 0; i < 3; i++)
@@ -146,13 +154,14 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
                 // so the single refresh here covers ConfigNeedsSaving too.
                 if (!_upgradeBusy)
                     OnPropertyChanged("");
-                break;
+                return true;
             }
             catch (Exception)
             {
                 // Retry
             }
         }
+        return false;
     }
     
     private SystemInfo _systemInfo;
@@ -431,8 +440,10 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
             }
             else
             {
-                if (MessageBox.Show("Are you sure?", "Reset All Settings", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
-                    _sysConfig = fw.BuildDefaultConfig();
+                // Answering No leaves the configuration and its save flag as they were.
+                if (MessageBox.Show("Are you sure?", "Reset All Settings", MessageBoxButton.YesNo, MessageBoxImage.Error) != MessageBoxResult.Yes)
+                    return;
+                _sysConfig = fw.BuildDefaultConfig();
             }
         }
         else
@@ -563,15 +574,20 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         // An unparsable address returns silently, and the current connection is left alone.
         if (!IPAddress.TryParse(networkAddress, out var address)) return;
         _networkCts = new CancellationTokenSource();
+        var cancellation = _networkCts.Token;
         await Task.Run(() =>
         {
             _deviceFinder = new NetworkDeviceFinder();
             var di = NetworkDeviceFinder.FindDeviceInformation(address);
+            // A DisconnectNetwork while the hub was being looked for cancels this connect.
+            if (cancellation.IsCancellationRequested)
+                return;
             if (di.IsConnected)
             {
                 _connectionManager.ConfigureForDevice(di);
                 _knownDeviceInformation = di;
-                ReadConfigurationFromDevice();
+                if (!ReadConfigurationFromDevice())
+                    _connectionManager.Disconnect();
             }
             else
             {
