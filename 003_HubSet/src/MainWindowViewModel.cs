@@ -21,7 +21,7 @@ namespace HubSet;
 public sealed class MainWindowViewModel : INotifyPropertyChanged
 {
     /// <summary>
-    /// Where xUpdateManager finds Versions.json and the installers: the UpdateSiteUrl setting in
+    /// Where UpdateManager finds Versions.json and the installers: the UpdateSiteUrl setting in
     /// App.config.
     /// </summary>
     private static string UpdateSiteUrl => ConfigurationManager.AppSettings["UpdateSiteUrl"] ?? "";
@@ -179,7 +179,7 @@ public sealed class MainWindowViewModel : INotifyPropertyChanged
 
     public async Task CheckForUpdates()
     {
-        using var updateManager = new xUpdateManager(UpdateSiteUrl, ProductName);
+        using var updateManager = new UpdateManager(UpdateSiteUrl, ProductName);
         var progress = new Progress<int>(percentage => ProgressPercentage = percentage);
         var updateInfo = await updateManager.CheckForUpdate(progress);
         var release = updateInfo?.ReleasesToApply.FirstOrDefault();

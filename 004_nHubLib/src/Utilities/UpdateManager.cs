@@ -11,12 +11,12 @@ using System.IO;
 
 namespace nHubLib.Utilities
 {
-    public class xUpdateManager : IDisposable
+    public class UpdateManager : IDisposable
     {
         private UpdateInfo _updateInfo;
         private readonly HttpClient _client;
 
-        public xUpdateManager(string baseUrl, string appName)
+        public UpdateManager(string baseUrl, string appName)
         {
             _client = new HttpClient();
             _client.BaseAddress = new Uri(baseUrl);
