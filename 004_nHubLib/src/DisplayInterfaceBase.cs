@@ -171,8 +171,8 @@ public abstract class DisplayInterfaceBase
             var address = offset + chunkOffset;
             if (address < image.Length)
             {
-                var nb = Math.Min(chunk.Length, image.Length - address);
-                Array.Copy(image, address, chunk, 0, nb);
+                var byteCount = Math.Min(chunk.Length, image.Length - address);
+                Array.Copy(image, address, chunk, 0, byteCount);
             }
 
             // The chunk offset is relative to the page, not the flash; the page address is given

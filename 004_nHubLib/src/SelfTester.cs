@@ -298,10 +298,10 @@ namespace nHubLib
             var totalTx = outPortStatus.bytesTransferred + outPortStatus.bytesInCurrentSecond;
             Verify(txString.Length, totalTx, $"Bytes transmitted on port {outputPort}");
 
-            var recordString = await WaitForInputData(inputPort, ct);
+            var record = await WaitForInputData(inputPort, ct);
             // A timeout gives a null record, which then fails the comparison below with an empty
             // actual value.
-            var receivedString = recordString?.AsPrintableString;
+            var receivedString = record?.AsPrintableString;
 
             var inPortStatus = _device.GetPortStatus(inputPort);
             var totalRx = inPortStatus.bytesTransferred + inPortStatus.bytesInCurrentSecond;

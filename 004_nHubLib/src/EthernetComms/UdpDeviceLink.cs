@@ -175,21 +175,21 @@ namespace nHubLib.EthernetComms
                 throw new TimeoutException("No response from device");
             }
 
-            var hdr = HwHelp.ByteArrayToStruct<RequestHeader>(response);
-            if (hdr.Signature != RequestSignature)
+            var header = HwHelp.ByteArrayToStruct<RequestHeader>(response);
+            if (header.Signature != RequestSignature)
             {
-                throw new DeviceLinkException($"Bad response signature 0x{hdr.Signature:x8}");
+                throw new DeviceLinkException($"Bad response signature 0x{header.Signature:x8}");
             }
 
-            if (hdr.Address != startAddress)
+            if (header.Address != startAddress)
             {
-                throw new DeviceLinkException($"Bad response address 0x{hdr.Address:x8} vs 0x{startAddress:x8}");
+                throw new DeviceLinkException($"Bad response address 0x{header.Address:x8} vs 0x{startAddress:x8}");
             }
 
             // Every reply must claim a full sector, even when less was requested.
-            if (hdr.Length != _sectorSize)
+            if (header.Length != _sectorSize)
             {
-                throw new DeviceLinkException($"Bad response length {hdr.Length} vs {_sectorSize}");
+                throw new DeviceLinkException($"Bad response length {header.Length} vs {_sectorSize}");
             }
 
             // The payload is everything after the header. Its real size is not checked against

@@ -91,7 +91,7 @@ public class SystemSnapshot
             var capturedPort = port;
             // Each port gets its own buffer before it subscribes, so RecordTrace never finds a
             // missing key.
-            _subscriptions[port] = _device.ListenToTrace(port).Subscribe(trc => RecordTrace(capturedPort, trc));
+            _subscriptions[port] = _device.ListenToTrace(port).Subscribe(record => RecordTrace(capturedPort, record));
         }
     }
 

@@ -20,13 +20,13 @@ public class FirmwareTools
     {
         // A short name of "boot" resolves to "FirmwareRepository.Resources.boot.bin".
         var resourceName = $"{pathName}.{shortName}.bin";
-        using var bootStream = assembly.GetManifestResourceStream(resourceName);
-        if (bootStream is null)
+        using var resourceStream = assembly.GetManifestResourceStream(resourceName);
+        if (resourceStream is null)
             throw new MissingManifestResourceException($"Couldn't find resource named {resourceName} in {assembly.FullName}");
 
-        var ans = new byte[bootStream.Length];
+        var ans = new byte[resourceStream.Length];
         // ReadExactly throws if the stream ends before the length it reported.
-        bootStream.ReadExactly(ans, 0, ans.Length);
+        resourceStream.ReadExactly(ans, 0, ans.Length);
         return ans;
     }
 }

@@ -18,12 +18,12 @@ internal static class HwHelp
     public static T ByteArrayToStruct<[DynamicallyAccessedMembers(DynamicallyAccessedMemberTypes.PublicConstructors | DynamicallyAccessedMemberTypes.NonPublicConstructors)] T>(byte[] data, int offset)
         where T : struct
     {
-        var reportPtr = Marshal.AllocHGlobal(Marshal.SizeOf<T>());
+        var ptr = Marshal.AllocHGlobal(Marshal.SizeOf<T>());
         // Throws if data holds fewer than SizeOf<T> bytes after offset.
-        Marshal.Copy(data, offset, reportPtr, Marshal.SizeOf<T>());
-        var ans = Marshal.PtrToStructure<T>(reportPtr);
+        Marshal.Copy(data, offset, ptr, Marshal.SizeOf<T>());
+        var ans = Marshal.PtrToStructure<T>(ptr);
         // If the copy or conversion throws, this free is skipped.
-        Marshal.FreeHGlobal(reportPtr);
+        Marshal.FreeHGlobal(ptr);
         return ans;
     }
 

@@ -35,9 +35,9 @@ namespace nHubLib.Utilities
 
             SemanticVersion currentVersion = MakeSemVer(Assembly.GetEntryAssembly()?.GetName().Version);
 
-            SiteVersionInfo i = await _client.GetFromJsonAsync<SiteVersionInfo>("Versions.json");
+            SiteVersionInfo versionInfo = await _client.GetFromJsonAsync<SiteVersionInfo>("Versions.json");
 
-            if (i is null)
+            if (versionInfo is null)
                 return null;
 
             progress.Report(100);
@@ -45,7 +45,7 @@ namespace nHubLib.Utilities
             _updateInfo = new UpdateInfo()
             {
                 CurrentlyInstalledVersion = new ReleaseEntry() { Version = currentVersion, FileName ="" },
-                FutureReleaseEntry = new ReleaseEntry() { Version = MakeSemVer(i.LatestVersion), FileName = i.LatestFile }
+                FutureReleaseEntry = new ReleaseEntry() { Version = MakeSemVer(versionInfo.LatestVersion), FileName = versionInfo.LatestFile }
             };
 
             return _updateInfo;
