@@ -178,7 +178,7 @@ namespace nHubLib
             BitConverter.GetBytes((uint)command).CopyTo(control, 4);
             BitConverter.GetBytes(startAddress).CopyTo(control, 8);
             BitConverter.GetBytes(length).CopyTo(control, 12);
-            WriteToDevice(0x2000000, control);
+            WriteToDevice(OffsetAddress(MemoryMap.SystemControlAndStatus, 0), control);
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace nHubLib
             BitConverter.GetBytes(additionalData.Length).CopyTo(control, 12);
             additionalData.CopyTo(control.AsSpan(16));
 
-            WriteToDevice(0x2000000, control);
+            WriteToDevice(OffsetAddress(MemoryMap.SystemControlAndStatus, 0), control);
         }
 
         private void WriteToDevice(int startAddress, byte[] data)
@@ -240,7 +240,7 @@ namespace nHubLib
 
         public SystemInfo GetSystemInfo()
         {
-            var data = ReadFromDevice(OffsetAddress(MemoryMap.FlashEnd, 0), 512);
+            var data = ReadFromDevice(OffsetAddress(MemoryMap.SystemControlAndStatus, 0), 512);
             return new SystemInfo(data);
         }
 
@@ -337,7 +337,7 @@ namespace nHubLib
             // sent, so the device never reloads a block that failed to match.
             var configMem = BuildConfigurationMemory(configuration);
 
-            WriteToDevice(0x2100000, configMem);
+            WriteToDevice(OffsetAddress(MemoryMap.SystemConfigurationStart, 0), configMem);
 
             try
             {
@@ -353,7 +353,7 @@ namespace nHubLib
 
         private void VerifyConfiguration(byte[] configMem)
         {
-            var readback = ReadFromDevice(0x2100000, configMem.Length);
+            var readback = ReadFromDevice(OffsetAddress(MemoryMap.SystemConfigurationStart, 0), configMem.Length);
             if (!readback.SequenceEqual(configMem))
             {
                 throw new InvalidOperationException("Configuration readback verification failed");
@@ -382,22 +382,22 @@ namespace nHubLib
             var data = new byte[512];
             random.NextBytes(data);
 
-            WriteToDevice(0x2110000, data);
-            var readback = ReadFromDevice(0x2110000, data.Length);
+            WriteToDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), data);
+            var readback = ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), data.Length);
 
             return data.SequenceEqual(readback);
         }
 
         public byte[] ReadEchoBuffer()
         {
-            return ReadFromDevice(0x2110000, 512);
+            return ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), 512);
         }
 
         public SystemConfiguration ReadConfiguration()
         {
             try
             {
-                var readback = ReadFromDevice(0x2100000, 0x1000);
+                var readback = ReadFromDevice(OffsetAddress(MemoryMap.SystemConfigurationStart, 0), 0x1000);
                 var tag = System.Text.Encoding.ASCII.GetString(readback, 0, 2);
                 var length = BitConverter.ToUInt16(readback, 2);
 
@@ -515,7 +515,7 @@ namespace nHubLib
 
             // The device is expected to place the result in the echo buffer at 0x2110000, which is
             // also what EchoTest and SPIWrite use.
-            var readback = ReadFromDevice(0x2110000, readLength);
+            var readback = ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
             return readback;
         }
 
@@ -529,7 +529,7 @@ namespace nHubLib
         public byte[] SPIWrite(ReadOnlySpan<byte> txData, int readLength)
         {
             SendControlCommand(ControlCommand.SPIWrite, 0, txData);
-            var rxData = ReadFromDevice(0x2110000, readLength);
+            var rxData = ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
 
             return rxData;
         }
@@ -552,7 +552,7 @@ namespace nHubLib
             info.crc = crc.Value;
 
             HwHelp.StructToByteArray(info).CopyTo(data, 0);
-            WriteToDevice(0x2000200, data);
+            WriteToDevice(OffsetAddress(MemoryMap.ProductionInfo, 0), data);
             // The caller gets back the timestamp and CRC that were actually written.
             return info;
         }
@@ -574,7 +574,7 @@ namespace nHubLib
             key.CopyTo(data.AsSpan(4));
             BinaryPrimitives.WriteUInt32LittleEndian(data.AsSpan(4 + key.Length), crc.Value);
 
-            WriteToDevice(0x2000400, data);
+            WriteToDevice(OffsetAddress(MemoryMap.CryptoKeys, 0), data);
         }
 
         public ProductionInfo ReadProductionInfo()

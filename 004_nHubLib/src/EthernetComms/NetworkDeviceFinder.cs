@@ -81,7 +81,7 @@ namespace nHubLib.EthernetComms
                 udpClient.Client.ReceiveTimeout = 50;
                 udpClient.Client.EnableBroadcast = true;
 
-                const int VersionInfoAddress = 0x02000000;
+                const int VersionInfoAddress = (int)MemoryMap.SystemControlAndStatus;
                 const int StatusBlockLength = 512;
                 var request = UdpDeviceLink.BuildReadRequest(VersionInfoAddress, StatusBlockLength);
                 udpClient.Client.SendTo(request, destination);
@@ -133,7 +133,7 @@ namespace nHubLib.EthernetComms
             using var link = new UdpDeviceLink(address);
             try
             {
-                const int VersionInfoAddress = 0x02000000;
+                const int VersionInfoAddress = (int)MemoryMap.SystemControlAndStatus;
                 const int VersionInfoLength = 512;
                 var status = link.Read(VersionInfoAddress, VersionInfoLength);
                 return ConvertSystemStatusToDeviceInfo(status, address);
