@@ -18,9 +18,9 @@ public enum SCardResult : uint
 {
 	Success = 0,
 	SharingViolation = 0x8010000B,
-	CardRemoved = (uint)unchecked(0x80100069),
-	UnknownReader = (uint)unchecked(0x80100009),
-	UnresponsiveCard = unchecked((uint)0x80100066),
+	CardRemoved = 0x80100069,
+	UnknownReader = 0x80100009,
+	UnresponsiveCard = 0x80100066,
 }
 
 public enum SCardShareMode { Exclusive = 0x1, Shared = 0x2, Direct = 0x3 }
