@@ -466,8 +466,7 @@ namespace nHubLib
             return System.Reactive.Linq.Observable.Interval(TimeSpan.FromMilliseconds(portTypeIsNmea ? 10 : 50))
                 .SelectMany(i =>
                             {
-                                var packets = ReadTrace(index);
-                                return packets;
+                                return ReadTrace(index);
                             });
         }
 
@@ -515,8 +514,7 @@ namespace nHubLib
 
             // The device is expected to place the result in the echo buffer at 0x2110000, which is
             // also what EchoTest and SPIWrite use.
-            var readback = ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
-            return readback;
+            return ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
         }
 
         public void SetAuxOutput(AuxIoBit outputBit, bool on)
@@ -529,9 +527,7 @@ namespace nHubLib
         public byte[] SPIWrite(ReadOnlySpan<byte> txData, int readLength)
         {
             SendControlCommand(ControlCommand.SPIWrite, 0, txData);
-            var rxData = ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
-
-            return rxData;
+            return ReadFromDevice(OffsetAddress(MemoryMap.EchoPageStart, 0), readLength);
         }
 
         public void SetBootFromFlash()
@@ -580,14 +576,12 @@ namespace nHubLib
         public ProductionInfo ReadProductionInfo()
         {
             var data = ReadFromDevice(OffsetAddress(MemoryMap.ProductionInfo, 0), 512);
-            var info = HwHelp.ByteArrayToStruct<ProductionInfo>(data);
-            return info;
+            return HwHelp.ByteArrayToStruct<ProductionInfo>(data);
         }
 
         public byte[] ReadDiagnosticPage()
         {
-            var data = ReadFromDevice(OffsetAddress(MemoryMap.DiagnosticPage, 0), 512);
-            return data;
+            return ReadFromDevice(OffsetAddress(MemoryMap.DiagnosticPage, 0), 512);
         }
 
         private static IReadOnlyDictionary<PortIndex, PortStatus> EmptyPortStatus { get; } =

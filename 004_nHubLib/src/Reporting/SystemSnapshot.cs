@@ -55,7 +55,7 @@ public class SystemSnapshot
         AppendStatusBlock(config);
         _reportString.AppendLine("---------------------------------------------------------------");
         
-        SubscribeToAllPorts();;
+        SubscribeToAllPorts();
 
         try
         {
@@ -88,10 +88,9 @@ public class SystemSnapshot
         foreach (var port in _ports)
         {
             _portTrace[port] = new StringBuilder();
-            var capturedPort = port;
             // Each port gets its own buffer before it subscribes, so RecordTrace never finds a
             // missing key.
-            _subscriptions[port] = _device.ListenToTrace(port).Subscribe(record => RecordTrace(capturedPort, record));
+            _subscriptions[port] = _device.ListenToTrace(port).Subscribe(record => RecordTrace(port, record));
         }
     }
 
@@ -161,9 +160,8 @@ public class SystemSnapshot
 
         foreach (var field in typeof(PortStatus).GetFields())
         {
-            var capturedField = field;
             _reportString.AppendFormat("{0,25},", field.Name);
-            _reportString.AppendLine(string.Join(",", _ports.Select(port => $"{Convert.ToInt32(capturedField.GetValue(status[port])),10}")));
+            _reportString.AppendLine(string.Join(",", _ports.Select(port => $"{Convert.ToInt32(field.GetValue(status[port])),10}")));
         }
     }
 }
