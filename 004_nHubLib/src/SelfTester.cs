@@ -102,14 +102,14 @@ namespace nHubLib
             var currentReg = ReadIna232Register(1);
             var voltageReg = ReadIna232Register(2);
             var voltsSense = (short)currentReg * 2.5E-06f;
-            var volsIn = (short)voltageReg * 1.6E-3F;
+            var voltsIn = (short)voltageReg * 1.6E-3F;
             var amps = voltsSense / rShunt;
             // Small negative readings between 0 and -0.1 A are shown as 0.
             if (amps < 0F && amps > -0.1F)
             {
                 amps = 0;
             }
-            await Report($"DevBoard: Supply voltage {volsIn:F3}V, current {amps:F3}A");
+            await Report($"DevBoard: Supply voltage {voltsIn:F3}V, current {amps:F3}A");
         }
 
         private bool IsMini => _deviceInformation.ProductType == ProductType.nHubMini;
