@@ -1,4 +1,5 @@
 using Industrial2K;
+using nHubLib.NMEA2000.Generation;
 using Serilog;
 
 namespace nHubLib;
@@ -41,10 +42,10 @@ public class DisplayableNmea2000Message : INmeaMessage
             // source gets its own key instead of overwriting the others.
             switch (PGN)
             {
-                case 127501:
-                case 127502:
-                case 127488:
-                case 127489:
+                case Pgn.SwitchBankStatus:
+                case Pgn.SwitchBankControl:
+                case Pgn.EngineRapidUpdate:
+                case Pgn.EngineDynamicParameters:
                     byte instance = (byte)_message.GetBits(0, 8);
                     return $"{Source}-{PGN}-{instance}";
                 default:

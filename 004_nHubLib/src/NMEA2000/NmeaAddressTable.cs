@@ -31,11 +31,11 @@ public class NmeaAddressTable
         dev.LastRx = DateTime.UtcNow;
         switch (message.Id.LookupPGN)
         {
-            case 60928:
+            case Pgn.ISOAddressClaim:
                 dev.AddAddressClaim(message);
                 break;
 
-            case 126996:
+            case Pgn.ProductInformation:
                 dev.AddProductInfo(message);
                 break;
         }
@@ -64,7 +64,7 @@ public class NmeaAddressTable
         using var workingCt = CancellationTokenSource.CreateLinkedTokenSource(ct);
         workingCt.CancelAfter(4000);
 
-        nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(0xfe, 0xff, 60928));
+        nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(0xfe, 0xff, Pgn.ISOAddressClaim));
         var endAt = DateTime.UtcNow.AddSeconds(2.0);
         while (DateTime.UtcNow < endAt)
         {
@@ -75,10 +75,10 @@ public class NmeaAddressTable
                     progress.Report("Received: " + trace.AsExpandedString);
                     Add(msg.Message, configuration.Nmea2000);
 
-                    if (msg.Message.Id.LookupPGN == 60928)
+                    if (msg.Message.Id.LookupPGN == Pgn.ISOAddressClaim)
                     {
                         progress.Report($"Sending ProductInformation request to source {msg.Source}");
-                        nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(0xfe, msg.Message.Source, 126996));
+                        nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(0xfe, msg.Message.Source, Pgn.ProductInformation));
                         endAt = endAt.AddMilliseconds(250);
                     }
                 }

@@ -29,7 +29,7 @@ public static class N2K
         // PGN 59904 is the ISO request; the destination sits in the low byte, and the requested
         // PGN takes 3 bytes. The fourth byte written below goes into padding that the length of 3
         // excludes.
-        var packet = MakeSingleFramePacketHeader(0, source, 59904u | destination, 3);
+        var packet = MakeSingleFramePacketHeader(0, source, Pgn.ISORequest | destination, 3);
         BinaryPrimitives.WriteUInt32LittleEndian(packet.AsSpan(8), pgnToRequest);
         return packet;
     }
@@ -91,7 +91,7 @@ public static class N2K
         }
 
         // PGN 126208 is addressed to the destination by putting it in the low byte of the PGN.
-        return MakeFastPacketSequence(6, source, 126208u | destination, pgnBody);
+        return MakeFastPacketSequence(6, source, Pgn.RequestGroupFunction | destination, pgnBody);
     }
 
 
@@ -118,7 +118,7 @@ public static class N2K
             offset += fieldRequest.ValueByteCount;
         }
 
-        return MakeFastPacketSequence(6, source, 126208u | destination, pgnBody);
+        return MakeFastPacketSequence(6, source, Pgn.RequestGroupFunction | destination, pgnBody);
     }
 
 

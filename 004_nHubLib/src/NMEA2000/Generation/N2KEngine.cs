@@ -72,7 +72,7 @@ public class N2KEngine
     // All engine parameters
     public static IEnumerable<byte[]> GenerateRapidUpdate(byte sourceAddress, byte instance, float rpm, float boostPa, byte trimPercentage)
     {
-        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, 127488, 8);
+        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, Pgn.EngineRapidUpdate, 8);
         var body = packet.AsSpan(8);
         body[0] = instance;
         // RPM is in 0.25 rpm steps and boost in 100 Pa steps; the casts wrap for values out of
@@ -85,7 +85,7 @@ public class N2KEngine
 
     public static IEnumerable<byte[]> GenerateRudder(byte sourceAddress, byte instance, double rudderAngle)
     {
-        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, 127245, 8);
+        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, Pgn.Rudder, 8);
         var body = packet.AsSpan(8);
         body[0] = instance;
         // Bytes 1 to 3 stay 0xFF (not available), and the rudder position goes in bytes 4 and 5.
@@ -106,7 +106,7 @@ public class N2KEngine
         // this form.
         Write_DF47_Pressure(body.AsSpan(1), oilPressure);       // Oil pressure
         Write_DF39_Temperature(body.AsSpan(5), coolantTemperature);   // Coolant Temperature
-        return N2K.MakeFastPacketSequence(6, sourceAddress, 127489, body);
+        return N2K.MakeFastPacketSequence(6, sourceAddress, Pgn.EngineDynamicParameters, body);
     }
     
     // All engine parameters
@@ -134,13 +134,13 @@ public class N2KEngine
         body[24] = (byte)(sbyte)loadPercentage;                      // Load
         body[25] = (byte)(sbyte)torquePercentage;                    // Actual Torque
 
-        return N2K.MakeFastPacketSequence(6, sourceAddress, 127489, body);
+        return N2K.MakeFastPacketSequence(6, sourceAddress, Pgn.EngineDynamicParameters, body);
     }
 
     // All transmission information (transmission gear command could be separate as it isn't normally configured)
     public static IEnumerable<byte[]> GenerateTransmissionParameters(byte sourceAddress, byte instance, byte gear, double oilPressure, double oilTemperature)
     {
-        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, 127493, 8);
+        var packet = N2K.MakeSingleFramePacketHeader(6, sourceAddress, Pgn.TransmissionParameters, 8);
         var body = packet.AsSpan(8);
 
         body[0] = instance;
