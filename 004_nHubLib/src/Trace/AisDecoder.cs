@@ -147,17 +147,17 @@ namespace nHubLib.Trace
         /// </summary>
         private byte AsciiToBinary(char chr)
         {
-            var i = (uint)chr + 40;
-            if (i > 128U)
+            var code = (uint)chr + 40;
+            if (code > 128U)
             {
-                i += 32;
+                code += 32;
             }
             else
             {
-                i += 40;
+                code += 40;
             }
 
-            return (byte)(i & 63U);
+            return (byte)(code & 63U);
         }
 
         private uint GetNextBits(int bitCount)
@@ -180,7 +180,7 @@ namespace nHubLib.Trace
                 // Bits are read most significant first within each six-bit byte, mask 32 for bit 0
                 // down to 1 for bit 5.
                 var bit = (byte)(32 >> bitIndex);
-                if ((_decodedBytes[byteIndex] & (byte)bit) != 0)
+                if ((_decodedBytes[byteIndex] & bit) != 0)
                 {
                     result |= 1U;
                 }
@@ -201,7 +201,7 @@ namespace nHubLib.Trace
             mask <<= bitCount;
             var signMask = 1U << bitCount - 1;
             var nextBits = GetNextBits(bitCount);
-            return (nextBits & signMask) != 0L ? (int)((mask | nextBits)) : (int)nextBits;
+            return (nextBits & signMask) != 0 ? (int)(mask | nextBits) : (int)nextBits;
         }
 
         private void ProcessMessageType123(uint messageType)
@@ -218,7 +218,7 @@ namespace nHubLib.Trace
             var accuracy = GetNextBits(1);
             target.Location = GetLatLong();
             target.COG = GetNextBits(12) / 10.0f;
-            var true_header = GetNextBits(9);
+            var trueHeading = GetNextBits(9);
             target.TimestampSeconds = (int)GetNextBits(6);
             var text = $"AIS{messageType}: {mmsi} {target.Location}";
             Log?.Invoke(text);
@@ -359,10 +359,10 @@ namespace nHubLib.Trace
         /// </summary>
         private GpsPosition GetLatLong()
         {
-            var x = GetSignedNextBits(28);
-            var y = GetSignedNextBits(27);
-            var lon = x / 10000.0;
-            var lat = y / 10000.0 / 60.0;
+            var rawLongitude = GetSignedNextBits(28);
+            var rawLatitude = GetSignedNextBits(27);
+            var lon = rawLongitude / 10000.0;
+            var lat = rawLatitude / 10000.0 / 60.0;
             return new GpsPosition(lat, lon / 60);
         }
 
@@ -421,14 +421,14 @@ namespace nHubLib.Trace
             _decodedBytes.AddRange(new byte[numBits / 6]);
             for (var i = 0; i < numBits / 6 * 6; ++i)
             {
-                var indexByte = message[i / 8];
-                var indexBit = i % 8;
-                var ownBit = i % 6;
+                var inputByte = message[i / 8];
+                var inputBit = i % 8;
+                var outputBit = i % 6;
                 // Input bits are taken least significant first within each byte but stored most
                 // significant first in each six-bit byte.
-                if ((indexByte & (1 << indexBit)) != 0)
+                if ((inputByte & (1 << inputBit)) != 0)
                 {
-                    _decodedBytes[i / 6] |= (byte)(32 >> ownBit);
+                    _decodedBytes[i / 6] |= (byte)(32 >> outputBit);
                 }
             }
         }
