@@ -79,9 +79,9 @@ namespace nHubLib
             DeviceLabels[index] = label;
         }
 
-        public void AssignDeviceToLabel(ulong isoName, string value)
+        public void AssignDeviceToLabel(ulong isoName, string label)
         {
-            var labelIndex = DeviceLabels.IndexOf(value);
+            var labelIndex = DeviceLabels.IndexOf(label);
             if (labelIndex < 0) return; // should never happen
             // A device holds one label, so its old slot is cleared before the new one is set.
             var oldIndex = KnownDevices.IndexOf(isoName);

@@ -20,16 +20,16 @@ internal class FirmwareImage
     private static int FindBuildNumber(byte[] image)
     {
         // Quick way to search in the resource data for the version magic number
-        int i = IndexOfSubArray(image, 0x25C2_C186_4FD9_17FD);
+        int markerOffset = IndexOfSubArray(image, 0x25C2_C186_4FD9_17FD);
         // 0 means no version marker was found.
-        if (i == -1)
+        if (markerOffset == -1)
         {
             return 0;
         }
 
         // The build number is the little-endian Int32 that follows the 8-byte marker. This throws
         // if the marker sits in the last 8 to 11 bytes.
-        return BitConverter.ToInt32(image, i + 8);
+        return BitConverter.ToInt32(image, markerOffset + 8);
     }
 
     private static int IndexOfSubArray(byte[] array, ulong signature)

@@ -38,13 +38,13 @@ namespace nHubLib.Trace
                     for (var pos = 8; pos < totalPostLengthBytes && pos + 16 <= dataFromDevice.Length; pos += 16)
                     {
                         var frameBlock = dataFromDevice.AsSpan(pos, 16);
-                        var lenX = BitConverter.ToUInt32(frameBlock[..4]);
+                        var dataLength = BitConverter.ToUInt32(frameBlock[..4]);
                         // Blocks claiming more than 8 data bytes are not valid CAN frames and are
                         // skipped.
-                        if (lenX <= 8)
+                        if (dataLength <= 8)
                         {
                             var originalCanIdArr = frameBlock[4..8];
-                            var data = frameBlock.Slice(8, (int)lenX);
+                            var data = frameBlock.Slice(8, (int)dataLength);
 
                             var originalCanId = BinaryPrimitives.ReadUInt32LittleEndian(originalCanIdArr);
 

@@ -35,13 +35,13 @@ namespace nHubLib.Trace
                     var totalPostLength = _latestContentLength + 8;
                     for (var pos = 8; pos < totalPostLength && pos + 16 <= dataFromDevice.Length; pos += 16)
                     {
-                        var span = dataFromDevice.AsSpan(pos, 16);
-                        var lenX = BitConverter.ToUInt32(span[..4]);
+                        var frameBlock = dataFromDevice.AsSpan(pos, 16);
+                        var dataLength = BitConverter.ToUInt32(frameBlock[..4]);
                         // Frames with more than 8 data bytes are skipped without advancing the
                         // synthetic timestamp.
-                        if (lenX <= 8)
+                        if (dataLength <= 8)
                         {
-                            var canFrame = new CanFrame(span.Slice(4, 4), span.Slice(8, (int)lenX), ref _sequence, nextFrameTimestamp);
+                            var canFrame = new CanFrame(frameBlock.Slice(4, 4), frameBlock.Slice(8, (int)dataLength), ref _sequence, nextFrameTimestamp);
                             AddFrame(canFrame);
                             // Fake the time tick since we're parsing this in bulk, but Miniplex doesn't give us frames with a timestamp
                             nextFrameTimestamp = nextFrameTimestamp.AddMicroseconds(300);
