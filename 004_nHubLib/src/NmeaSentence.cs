@@ -134,14 +134,12 @@ namespace nHubLib
 
         public static byte[] MakeTxPacket(string nakedSentence)
         {
-            var messageString = MakeTxString('$', nakedSentence);
-            return Encoding.ASCII.GetBytes(messageString);
+            return Encoding.ASCII.GetBytes(MakeTxString('$', nakedSentence));
         }
 
         public static byte[] MakeTxPacket(string format, params object[] args)
         {
-            var messageString = MakeTxString('$', string.Format(format, args));
-            return Encoding.ASCII.GetBytes(messageString);
+            return Encoding.ASCII.GetBytes(MakeTxString('$', string.Format(format, args)));
         }
 
         public static string MakeTxString(char startOfSentence, string nakedSentence)

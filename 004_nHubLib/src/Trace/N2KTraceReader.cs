@@ -41,8 +41,7 @@ namespace nHubLib.Trace
                         // synthetic timestamp.
                         if (dataLength <= 8)
                         {
-                            var canFrame = new CanFrame(frameBlock.Slice(4, 4), frameBlock.Slice(8, (int)dataLength), ref _sequence, nextFrameTimestamp);
-                            AddFrame(canFrame);
+                            AddFrame(new CanFrame(frameBlock.Slice(4, 4), frameBlock.Slice(8, (int)dataLength), ref _sequence, nextFrameTimestamp));
                             // Fake the time tick since we're parsing this in bulk, but Miniplex doesn't give us frames with a timestamp
                             nextFrameTimestamp = nextFrameTimestamp.AddMicroseconds(300);
                         }

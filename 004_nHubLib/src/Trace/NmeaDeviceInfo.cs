@@ -31,8 +31,7 @@ namespace nHubLib.Trace
         {
             // The NAME is read little-endian from the first 8 data bytes; fewer than 8 bytes
             // throw.
-            var isoName = BitConverter.ToUInt64(message.Data.Span);
-            IsoName = isoName;
+            IsoName = BitConverter.ToUInt64(message.Data.Span);
             Manufacturer = message.GetLookupValue(1);
             Class = message.GetLookupValue(6);
         }
