@@ -560,114 +560,114 @@ namespace nHubLib
 						var _Input1 = value.Input1;
 						// The existing Input1 is passed in, so fields missing from the data keep
 						// their current values in that object.
-						_Input1 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input1 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input1, this);
 						if (_Input1 is not null) value.Input1 = _Input1;
 						break;
 					case 2:
 						var _Input2 = value.Input2;
-						_Input2 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input2 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input2, this);
 						if (_Input2 is not null) value.Input2 = _Input2;
 						break;
 					case 3:
 						var _Input3 = value.Input3;
-						_Input3 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input3 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input3, this);
 						if (_Input3 is not null) value.Input3 = _Input3;
 						break;
 					case 4:
 						var _Input4 = value.Input4;
-						_Input4 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input4 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input4, this);
 						if (_Input4 is not null) value.Input4 = _Input4;
 						break;
 					case 5:
 						var _Input5 = value.Input5;
-						_Input5 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input5 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input5, this);
 						if (_Input5 is not null) value.Input5 = _Input5;
 						break;
 					case 6:
 						var _Input6 = value.Input6;
-						_Input6 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Input6 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Input6, this);
 						if (_Input6 is not null) value.Input6 = _Input6;
 						break;
 					case 7:
 						var _Output1 = value.Output1;
-						_Output1 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output1 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output1, this);
 						if (_Output1 is not null) value.Output1 = _Output1;
 						break;
 					case 8:
 						var _Output2 = value.Output2;
-						_Output2 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output2 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output2, this);
 						if (_Output2 is not null) value.Output2 = _Output2;
 						break;
 					case 9:
 						var _Output3 = value.Output3;
-						_Output3 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output3 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output3, this);
 						if (_Output3 is not null) value.Output3 = _Output3;
 						break;
 					case 10:
 						var _Output4 = value.Output4;
-						_Output4 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output4 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output4, this);
 						if (_Output4 is not null) value.Output4 = _Output4;
 						break;
 					case 11:
 						var _Output5 = value.Output5;
-						_Output5 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output5 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output5, this);
 						if (_Output5 is not null) value.Output5 = _Output5;
 						break;
 					case 12:
 						var _Output6 = value.Output6;
-						_Output6 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Output6 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Output6, this);
 						if (_Output6 is not null) value.Output6 = _Output6;
 						break;
 					// The top-level numbers leave gaps: 13 to 15, 17 to 19, 21 to 24 and others.
 					// Any of these arriving in the data is skipped.
 					case 16:
 						var _Ethernet = value.Ethernet;
-						_Ethernet = state.ReadMessage<EthernetConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Ethernet, (ProtoBuf.Serializers.ISerializer<EthernetConfiguration>)this);
+						_Ethernet = state.ReadMessage<EthernetConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Ethernet, this);
 						if (_Ethernet is not null) value.Ethernet = _Ethernet;
 						break;
 					case 20:
 						var _Nmea2000 = value.Nmea2000;
-						_Nmea2000 = state.ReadMessage<Nmea2000Configuration>((ProtoBuf.Serializers.SerializerFeatures)0, _Nmea2000, (ProtoBuf.Serializers.ISerializer<Nmea2000Configuration>)this);
+						_Nmea2000 = state.ReadMessage<Nmea2000Configuration>((ProtoBuf.Serializers.SerializerFeatures)0, _Nmea2000, this);
 						if (_Nmea2000 is not null) value.Nmea2000 = _Nmea2000;
 						break;
 					case 25:
 						var _Relay1 = value.Relay1;
-						_Relay1 = state.ReadMessage<DigitalOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Relay1, (ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>)this);
+						_Relay1 = state.ReadMessage<DigitalOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Relay1, this);
 						if (_Relay1 is not null) value.Relay1 = _Relay1;
 						break;
 					case 26:
 						var _Relay2 = value.Relay2;
-						_Relay2 = state.ReadMessage<DigitalOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Relay2, (ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>)this);
+						_Relay2 = state.ReadMessage<DigitalOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Relay2, this);
 						if (_Relay2 is not null) value.Relay2 = _Relay2;
 						break;
 					case 30:
 						var _Gnss = value.Gnss;
-						_Gnss = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Gnss, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_Gnss = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _Gnss, this);
 						if (_Gnss is not null) value.Gnss = _Gnss;
 						break;
 					case 31:
 						var _MiniIn = value.MiniIn;
-						_MiniIn = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniIn, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_MiniIn = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniIn, this);
 						if (_MiniIn is not null) value.MiniIn = _MiniIn;
 						break;
 					case 32:
 						var _MiniOut = value.MiniOut;
-						_MiniOut = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniOut, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_MiniOut = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniOut, this);
 						if (_MiniOut is not null) value.MiniOut = _MiniOut;
 						break;
 					case 33:
 						var _MiniUart01 = value.MiniUart01;
-						_MiniUart01 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart01, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_MiniUart01 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart01, this);
 						if (_MiniUart01 is not null) value.MiniUart01 = _MiniUart01;
 						break;
 					case 34:
 						var _MiniUart23 = value.MiniUart23;
-						_MiniUart23 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart23, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_MiniUart23 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart23, this);
 						if (_MiniUart23 is not null) value.MiniUart23 = _MiniUart23;
 						break;
 					case 35:
 						var _MiniUart45 = value.MiniUart45;
-						_MiniUart45 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart45, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+						_MiniUart45 = state.ReadMessage<nHubLib.Configuration.PortConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _MiniUart45, this);
 						if (_MiniUart45 is not null) value.MiniUart45 = _MiniUart45;
 						break;
 					case 40:
@@ -688,32 +688,32 @@ namespace nHubLib
 						break;
 					case 61:
 						var _PowerOut1 = value.PowerOut1;
-						_PowerOut1 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut1 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut1, this);
 						if (_PowerOut1 is not null) value.PowerOut1 = _PowerOut1;
 						break;
 					case 62:
 						var _PowerOut2 = value.PowerOut2;
-						_PowerOut2 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut2 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut2, this);
 						if (_PowerOut2 is not null) value.PowerOut2 = _PowerOut2;
 						break;
 					case 63:
 						var _PowerOut3 = value.PowerOut3;
-						_PowerOut3 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut3 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut3, this);
 						if (_PowerOut3 is not null) value.PowerOut3 = _PowerOut3;
 						break;
 					case 64:
 						var _PowerOut4 = value.PowerOut4;
-						_PowerOut4 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut4 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut4, this);
 						if (_PowerOut4 is not null) value.PowerOut4 = _PowerOut4;
 						break;
 					case 65:
 						var _PowerOut5 = value.PowerOut5;
-						_PowerOut5 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut5 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut5, this);
 						if (_PowerOut5 is not null) value.PowerOut5 = _PowerOut5;
 						break;
 					case 66:
 						var _PowerOut6 = value.PowerOut6;
-						_PowerOut6 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+						_PowerOut6 = state.ReadMessage<nHubLib.Configuration.PowerOutputConfiguration>((ProtoBuf.Serializers.SerializerFeatures)0, _PowerOut6, this);
 						if (_PowerOut6 is not null) value.PowerOut6 = _PowerOut6;
 						break;
 					default: state.SkipField(); break;
@@ -730,28 +730,28 @@ namespace nHubLib
 			{
 				global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype<SystemConfiguration>(value);
 				// The nested configuration properties are passed without a null check here.
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(1, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(2, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(3, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(4, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(5, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(6, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(7, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(8, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(9, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(10, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(11, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(12, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<EthernetConfiguration>(16, (ProtoBuf.Serializers.SerializerFeatures)0, value.Ethernet, (ProtoBuf.Serializers.ISerializer<EthernetConfiguration>)this);
-				state.WriteMessage<Nmea2000Configuration>(20, (ProtoBuf.Serializers.SerializerFeatures)0, value.Nmea2000, (ProtoBuf.Serializers.ISerializer<Nmea2000Configuration>)this);
-				state.WriteMessage<DigitalOutputConfiguration>(25, (ProtoBuf.Serializers.SerializerFeatures)0, value.Relay1, (ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>)this);
-				state.WriteMessage<DigitalOutputConfiguration>(26, (ProtoBuf.Serializers.SerializerFeatures)0, value.Relay2, (ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(30, (ProtoBuf.Serializers.SerializerFeatures)0, value.Gnss, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(31, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniIn, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(32, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniOut, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(33, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart01, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(34, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart23, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(35, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart45, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>)this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(1, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input1, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(2, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input2, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(3, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input3, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(4, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input4, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(5, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input5, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(6, (ProtoBuf.Serializers.SerializerFeatures)0, value.Input6, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(7, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output1, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(8, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output2, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(9, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output3, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(10, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output4, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(11, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output5, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(12, (ProtoBuf.Serializers.SerializerFeatures)0, value.Output6, this);
+				state.WriteMessage<EthernetConfiguration>(16, (ProtoBuf.Serializers.SerializerFeatures)0, value.Ethernet, this);
+				state.WriteMessage<Nmea2000Configuration>(20, (ProtoBuf.Serializers.SerializerFeatures)0, value.Nmea2000, this);
+				state.WriteMessage<DigitalOutputConfiguration>(25, (ProtoBuf.Serializers.SerializerFeatures)0, value.Relay1, this);
+				state.WriteMessage<DigitalOutputConfiguration>(26, (ProtoBuf.Serializers.SerializerFeatures)0, value.Relay2, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(30, (ProtoBuf.Serializers.SerializerFeatures)0, value.Gnss, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(31, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniIn, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(32, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniOut, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(33, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart01, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(34, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart23, this);
+				state.WriteMessage<nHubLib.Configuration.PortConfiguration>(35, (ProtoBuf.Serializers.SerializerFeatures)0, value.MiniUart45, this);
 				state.WriteString(40, value.ProjectTitle);
 				state.WriteString(50, value.ApplicationTag);
 				{
@@ -765,12 +765,12 @@ namespace nHubLib
 					}
 				}
 				// The power outputs use 61 to 66, so they sit apart from the port numbers 1 to 35.
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(61, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut1, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(62, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut2, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(63, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut3, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(64, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut4, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(65, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut5, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
-				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(66, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut6, (ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>)this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(61, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut1, this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(62, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut2, this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(63, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut3, this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(64, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut4, this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(65, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut5, this);
+				state.WriteMessage<nHubLib.Configuration.PowerOutputConfiguration>(66, (ProtoBuf.Serializers.SerializerFeatures)0, value.PowerOut6, this);
 			}
 		}
 	}
