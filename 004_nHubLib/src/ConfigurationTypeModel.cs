@@ -48,7 +48,7 @@ namespace nHubLib
 		sealed class ProtoBufGeneratedServices : ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>, ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>, ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>, ProtoBuf.Serializers.ISerializer<EthernetConfiguration>, ProtoBuf.Serializers.ISerializer<Nmea2000Configuration>, ProtoBuf.Serializers.ISerializer<SystemConfiguration>
 		{
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PortConfiguration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// Fields are merged into the passed-in object. A field missing from the data leaves
@@ -176,7 +176,7 @@ namespace nHubLib
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<nHubLib.Configuration.PowerOutputConfiguration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// Only fields 1, 2 and 5 are read. Fields 3 and 4 are skipped like any unknown number.
@@ -224,7 +224,7 @@ namespace nHubLib
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<DigitalOutputConfiguration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// Relay settings reuse the numbers 2 through 7 that the port layout uses. Fields 1 and
@@ -284,7 +284,7 @@ namespace nHubLib
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<EthernetConfiguration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// Ethernet fields 2 through 7 follow the port layout, and its own settings start at
@@ -418,7 +418,7 @@ namespace nHubLib
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<Nmea2000Configuration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// The four filter lists and KnownDevices are read into the existing list, and
@@ -437,22 +437,22 @@ namespace nHubLib
 						var _RxExcludeFilter = value.RxExcludeFilter;
 						// The feature flag passed here must match the one used in Write for field
 						// 2, so both sides agree on how the list is laid out.
-						_RxExcludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)16, _RxExcludeFilter, null);
+						_RxExcludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, SerializerFeatures.WireTypeVarint, _RxExcludeFilter, null);
 						if (_RxExcludeFilter is not null) value.RxExcludeFilter = _RxExcludeFilter;
 						break;
 					case 3:
 						var _RxIncludeFilter = value.RxIncludeFilter;
-						_RxIncludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)16, _RxIncludeFilter, null);
+						_RxIncludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, SerializerFeatures.WireTypeVarint, _RxIncludeFilter, null);
 						if (_RxIncludeFilter is not null) value.RxIncludeFilter = _RxIncludeFilter;
 						break;
 					case 4:
 						var _TxExcludeFilter = value.TxExcludeFilter;
-						_TxExcludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)16, _TxExcludeFilter, null);
+						_TxExcludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, SerializerFeatures.WireTypeVarint, _TxExcludeFilter, null);
 						if (_TxExcludeFilter is not null) value.TxExcludeFilter = _TxExcludeFilter;
 						break;
 					case 5:
 						var _TxIncludeFilter = value.TxIncludeFilter;
-						_TxIncludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)16, _TxIncludeFilter, null);
+						_TxIncludeFilter = ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().ReadRepeated(ref state, SerializerFeatures.WireTypeVarint, _TxIncludeFilter, null);
 						if (_TxIncludeFilter is not null) value.TxIncludeFilter = _TxIncludeFilter;
 						break;
 					case 6: value.OutputMask = state.ReadUInt32(); break;
@@ -466,7 +466,7 @@ namespace nHubLib
 						var _KnownDevices = value.KnownDevices;
 						// KnownDevices uses a different feature value from the int filters. Read
 						// and Write for field 10 must keep the same value.
-						_KnownDevices = ProtoBuf.Serializers.RepeatedSerializer.CreateList<ulong>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)272, _KnownDevices, null);
+						_KnownDevices = ProtoBuf.Serializers.RepeatedSerializer.CreateList<ulong>().ReadRepeated(ref state, SerializerFeatures.WireTypeVarint | SerializerFeatures.OptionClearCollection, _KnownDevices, null);
 						if (_KnownDevices is not null) value.KnownDevices = _KnownDevices;
 						break;
 					case 11:
@@ -474,7 +474,7 @@ namespace nHubLib
 						// DeviceLabels is read into the existing list by position. It is stored
 						// apart from KnownDevices, so the two lists line up only if both are kept
 						// in the same order.
-						_DeviceLabels = ProtoBuf.Serializers.RepeatedSerializer.CreateList<string>().ReadRepeated(ref state, (ProtoBuf.Serializers.SerializerFeatures)274, _DeviceLabels, null);
+						_DeviceLabels = ProtoBuf.Serializers.RepeatedSerializer.CreateList<string>().ReadRepeated(ref state, SerializerFeatures.WireTypeString | SerializerFeatures.OptionClearCollection, _DeviceLabels, null);
 						if (_DeviceLabels is not null) value.DeviceLabels = _DeviceLabels;
 						break;
 					default: state.SkipField(); break;
@@ -490,19 +490,19 @@ namespace nHubLib
 					var val = value.RxExcludeFilter;
 					// A null list is not written, and reading then leaves the target's list
 					// untouched.
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 2, (ProtoBuf.Serializers.SerializerFeatures)16, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 2, SerializerFeatures.WireTypeVarint, val, null);
 				}
 				{
 					var val = value.RxIncludeFilter;
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 3, (ProtoBuf.Serializers.SerializerFeatures)16, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 3, SerializerFeatures.WireTypeVarint, val, null);
 				}
 				{
 					var val = value.TxExcludeFilter;
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 4, (ProtoBuf.Serializers.SerializerFeatures)16, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 4, SerializerFeatures.WireTypeVarint, val, null);
 				}
 				{
 					var val = value.TxIncludeFilter;
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 5, (ProtoBuf.Serializers.SerializerFeatures)16, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<int>().WriteRepeated(ref state, 5, SerializerFeatures.WireTypeVarint, val, null);
 				}
 				{
 					var val = value.OutputMask;
@@ -533,16 +533,16 @@ namespace nHubLib
 				}
 				{
 					var val = value.KnownDevices;
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<ulong>().WriteRepeated(ref state, 10, (ProtoBuf.Serializers.SerializerFeatures)272, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<ulong>().WriteRepeated(ref state, 10, SerializerFeatures.WireTypeVarint | SerializerFeatures.OptionClearCollection, val, null);
 				}
 				{
 					var val = value.DeviceLabels;
-					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<string>().WriteRepeated(ref state, 11, (ProtoBuf.Serializers.SerializerFeatures)274, val, null);
+					if (val is not null) ProtoBuf.Serializers.RepeatedSerializer.CreateList<string>().WriteRepeated(ref state, 11, SerializerFeatures.WireTypeString | SerializerFeatures.OptionClearCollection, val, null);
 				}
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<SystemConfiguration>.Features
-				=> (ProtoBuf.Serializers.SerializerFeatures)82;
+				=> SerializerFeatures.WireTypeString | SerializerFeatures.CategoryMessage;
 
 			/// <summary>
 			/// Each nested block is merged into the object the property already holds. Sending one
