@@ -145,12 +145,9 @@ namespace nHubLib
 						state.WriteInt32Varint(6, (int)val);
 					}
 				}
-				{
-					// The timeout is written even when 0, since a missing field 7 reads back as
-					// the constructor's 3000.
-					var val = value.ActivityTimeoutMilliseconds;
-					state.WriteInt32Varint(7, val);
-				}
+				// The timeout is written even when 0, since a missing field 7 reads back as
+				// the constructor's 3000.
+				state.WriteInt32Varint(7, value.ActivityTimeoutMilliseconds);
 				state.WriteString(8, value.PrinterOutputFormat);
 				{
 					var val = value.PrinterTriggerInput;
@@ -275,12 +272,9 @@ namespace nHubLib
 					}
 				}
 				state.WriteString(5, value.Label);
-				{
-					// The timeout is written even when 0, since a missing field 7 reads back as
-					// the constructor's 3000.
-					var val = value.ActivityTimeoutMilliseconds;
-					state.WriteInt32Varint(7, val);
-				}
+				// The timeout is written even when 0, since a missing field 7 reads back as
+				// the constructor's 3000.
+				state.WriteInt32Varint(7, value.ActivityTimeoutMilliseconds);
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<EthernetConfiguration>.Features
@@ -343,78 +337,33 @@ namespace nHubLib
 				global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype<EthernetConfiguration>(value);
 				state.WriteString(2, value.ExcludeFilter);
 				state.WriteString(3, value.IncludeFilter);
-				{
-					var val = value.OutputMask;
-					state.WriteFieldHeader(4, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
+				state.WriteFieldHeader(4, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.OutputMask);
 				state.WriteString(5, value.Label);
-				{
-					var val = value.BackupForInput;
-					// BackupForInput is written even when it is PortIndex.Invalid, unlike the port
-					// writer.
-					state.WriteInt32Varint(6, (int)val);
-				}
-				{
-					var val = value.ActivityTimeoutMilliseconds;
-					state.WriteInt32Varint(7, val);
-				}
-				{
-					var val = value.IpAddress;
-					state.WriteFieldHeader(10, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					var val = value.NetworkMask;
-					state.WriteFieldHeader(11, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					var val = value.Gateway;
-					state.WriteFieldHeader(12, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					var val = value.UdpListeningPort;
-					state.WriteInt32Varint(13, val);
-				}
-				{
-					var val = value.TcpListeningPort;
-					state.WriteInt32Varint(14, val);
-				}
-				{
-					var val = value.TcpClientPort;
-					state.WriteInt32Varint(15, val);
-				}
-				{
-					var val = value.TcpClientIpAddress;
-					state.WriteFieldHeader(16, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					// Transmit450 is written even when false.
-					var val = value.Transmit450;
-					state.WriteFieldHeader(17, global::ProtoBuf.WireType.Varint);
-					state.WriteBoolean(val);
-				}
-				{
-					var val = value.UdpRemoteIpAddress;
-					state.WriteFieldHeader(18, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					var val = value.N2KUdpDestinationPort;
-					state.WriteInt32Varint(19, val);
-				}
-				{
-					var val = value.PingTargetIpAddress;
-					state.WriteFieldHeader(20, global::ProtoBuf.WireType.Varint);
-					state.WriteUInt32(val);
-				}
-				{
-					var val = value.N2KUdpListenPort;
-					state.WriteInt32Varint(21, val);
-				}
+				// BackupForInput is written even when it is PortIndex.Invalid, unlike the port
+				// writer.
+				state.WriteInt32Varint(6, (int)value.BackupForInput);
+				state.WriteInt32Varint(7, value.ActivityTimeoutMilliseconds);
+				state.WriteFieldHeader(10, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.IpAddress);
+				state.WriteFieldHeader(11, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.NetworkMask);
+				state.WriteFieldHeader(12, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.Gateway);
+				state.WriteInt32Varint(13, value.UdpListeningPort);
+				state.WriteInt32Varint(14, value.TcpListeningPort);
+				state.WriteInt32Varint(15, value.TcpClientPort);
+				state.WriteFieldHeader(16, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.TcpClientIpAddress);
+				// Transmit450 is written even when false.
+				state.WriteFieldHeader(17, global::ProtoBuf.WireType.Varint);
+				state.WriteBoolean(value.Transmit450);
+				state.WriteFieldHeader(18, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.UdpRemoteIpAddress);
+				state.WriteInt32Varint(19, value.N2KUdpDestinationPort);
+				state.WriteFieldHeader(20, global::ProtoBuf.WireType.Varint);
+				state.WriteUInt32(value.PingTargetIpAddress);
+				state.WriteInt32Varint(21, value.N2KUdpListenPort);
 			}
 
 			ProtoBuf.Serializers.SerializerFeatures ProtoBuf.Serializers.ISerializer<Nmea2000Configuration>.Features
