@@ -65,7 +65,7 @@ public class PdfReport
     /// </summary>
     const int inputCount = 8;
     /// <summary>
-    /// Only the first seven outputs are drawn in the diagram, so PortTcp appears in the summary
+    /// Only the first seven outputs are drawn in the diagram, so Nmea2000Out appears in the summary
     /// column but never gets a box or connection lines.
     /// </summary>
     const int outputCount = 7;
@@ -300,15 +300,15 @@ public class PdfReport
                 // control points
                 var middleY = (inputY + outputY) / 2.0;
 
-                var point0 = new XPoint(inputX, inputY);
-                var point1 = new XPoint(outputX, outputY);
+                var startPoint = new XPoint(inputX, inputY);
+                var endPoint = new XPoint(outputX, outputY);
 
                 // Both control points sit at mid-height, giving an S-curve that leaves and enters
                 // vertically.
                 var firstControlPoint = new XPoint(inputX, middleY);
                 var secondControlPoint = new XPoint(outputX, middleY);
 
-                graphics.DrawBezier(pen, point0, firstControlPoint, secondControlPoint, point1);
+                graphics.DrawBezier(pen, startPoint, firstControlPoint, secondControlPoint, endPoint);
             }
         }
     }
