@@ -299,11 +299,11 @@ public class AISFirmwareLibrary : IFirmwareLibrary
 			case "AISGATE3":
 			case "AISGATE4":
 			case "AISGATE5":
-				var cfg = new AisCard2Form(context) { Owner = owner };
+				var form = new AisCard2Form(context) { Owner = owner };
 				// Fields are loaded here, after Owner is set, because LoadConfig reads the
 				// context's tag to decide which panels to show.
-				cfg.LoadConfig(context.Configuration);
-				return cfg;
+				form.LoadConfig(context.Configuration);
+				return form;
 
 			case "AISGATE6":
 			{

@@ -96,8 +96,8 @@ public partial class AisCard2Form : Window
 	private void KeyButton_Click(object sender, RoutedEventArgs e)
 	{
 		// The MMSI form closes once the key dialog returns, so edits not yet saved here are lost.
-		var hostForm = new CryptoKeyForm(_uiContext);
-		hostForm.ShowDialog();
+		var keyForm = new CryptoKeyForm(_uiContext);
+		keyForm.ShowDialog();
 		Close();
 	}
 }

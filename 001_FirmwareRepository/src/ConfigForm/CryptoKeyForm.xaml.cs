@@ -30,11 +30,11 @@ public partial class CryptoKeyForm : Window
 
     private void BuildTextboxGrid()
     {
-        var cc = KeyGrid.Children;
+        var textBoxes = KeyGrid.Children;
         // Sixteen 4-digit hex groups of two bytes each make up the 32-byte (256-bit) key.
         for (var i = 0; i < 16; i++)
         {
-            cc.Add(new TextBox { MaxLength = 4, Width = 80, TextAlignment = TextAlignment.Center, Margin = new(2) });
+            textBoxes.Add(new TextBox { MaxLength = 4, Width = 80, TextAlignment = TextAlignment.Center, Margin = new(2) });
         }
     }
     
@@ -51,25 +51,25 @@ public partial class CryptoKeyForm : Window
             DialogResult = true;
             Close();
         }
-        catch (Exception x)
+        catch (Exception ex)
         {
-            MessageBox.Show(this, "There was a problem writing the key:\r\n" + x, "Crypto Key");
+            MessageBox.Show(this, "There was a problem writing the key:\r\n" + ex, "Crypto Key");
         }
     }
 
     private bool ExtractKey()
     {
         var key = new byte[32];
-        var cc = KeyGrid.Children;
+        var textBoxes = KeyGrid.Children;
         
         var error = false;
         for (var i = 0; i < 16; i++)
         {
-            var textBox = (TextBox)cc[i];
+            var textBox = (TextBox)textBoxes[i];
             var text = textBox.Text;
             // The length check is needed because TryParse also accepts shorter text such as "A",
             // which would silently stand for 000A.
-            if (!(text.Length == 4 && ushort.TryParse(text, NumberStyles.HexNumber, null, out var w)))
+            if (!(text.Length == 4 && ushort.TryParse(text, NumberStyles.HexNumber, null, out var word)))
             {
                 SetTextboxState(textBox, true);
                 error = true;
@@ -81,7 +81,7 @@ public partial class CryptoKeyForm : Window
             SetTextboxState(textBox, false);
             // Each group is stored little-endian, so typing "1234" puts 0x34 then 0x12 into the
             // key.
-            BinaryPrimitives.WriteUInt16LittleEndian(key.AsSpan(2 * i), w);
+            BinaryPrimitives.WriteUInt16LittleEndian(key.AsSpan(2 * i), word);
         }
 
         // Key is replaced only when all sixteen groups parse, so a failed attempt leaves the last
@@ -109,10 +109,10 @@ public partial class CryptoKeyForm : Window
 
     private void WriteKeyToTextboxes(byte[] key)
     {
-        var cc = KeyGrid.Children;        
+        var textBoxes = KeyGrid.Children;        
         for (var i = 0; i < 16; i++)
         {
-            var textBox = (TextBox)cc[i];
+            var textBox = (TextBox)textBoxes[i];
             
             textBox.Text = $"{BinaryPrimitives.ReadUInt16LittleEndian(key.AsSpan(2 * i)):X4}";
             SetTextboxState(textBox, false);
@@ -131,10 +131,10 @@ public partial class CryptoKeyForm : Window
 
     private void PasteKey_Click(object sender, RoutedEventArgs e)
     {
-        var t = Clipboard.GetText();
-        if (t.Length >= 64)
+        var clipboardText = Clipboard.GetText();
+        if (clipboardText.Length >= 64)
         {
-            var cleanKey = t.Replace("-", "");
+            var cleanKey = clipboardText.Replace("-", "");
             // Dashes are removed first, and only the first 64 hex digits are used; anything after
             // them is ignored.
             if (cleanKey.All(char.IsAsciiHexDigit) && cleanKey.Length >= 64)
