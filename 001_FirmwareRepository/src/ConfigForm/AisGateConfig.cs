@@ -39,14 +39,12 @@ public class AisGateConfig
 		if (header.Signature != _signature || header.BodyLength != 28)
 			return new();
 		
-		var result = new AisGateConfig
+		return new AisGateConfig
 		{
 			MMSI = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice(8)),
 			IMO = BinaryPrimitives.ReadUInt32LittleEndian(data.Slice(12)),
 			Name = Ais6BitToString(data.Slice(16), 20)
 		};
-
-		return result;
 	}
 	
 	private void WriteVesselName(Span<byte> dest)
