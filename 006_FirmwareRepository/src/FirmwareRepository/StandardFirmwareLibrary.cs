@@ -342,14 +342,14 @@ namespace FirmwareRepository
         {
             // Type C and Type M hardware share one bootloader image, so the same array is assigned
             // to both.
-            var b = LoadResource("UsbBootloaderC");
+            var bootloaderC = LoadResource("UsbBootloaderC");
             return new FirmwareEntry()
             {
                 Tag    = "BOOTLOADER",
                 Name   = "Bootloader",
                 ImageB = LoadResource("UsbBootloader"),
-                ImageC = b,
-                ImageM = b,
+                ImageC = bootloaderC,
+                ImageM = bootloaderC,
                 Notes  = ""
             };
         }

@@ -115,10 +115,10 @@ public sealed class DeadReckonFormViewModel : INotifyPropertyChanged, IDisposabl
     public void LoadConfig(SystemConfiguration config)
     {
         _systemConfig               =   config;
-        DeadReckonConfig astern     =   new (config.ApplicationDataBlock);
-        LogThreshold                =   astern.LogThreshold;
+        DeadReckonConfig deadReckonConfig =   new (config.ApplicationDataBlock);
+        LogThreshold                =   deadReckonConfig.LogThreshold;
         OnPropertyChanged(nameof(LogThreshold));
-        foreach (var mapEntry in astern.SpeedMap)
+        foreach (var mapEntry in deadReckonConfig.SpeedMap)
         {
             // Entries that are not valid are dropped, so the table can hold fewer points than the
             // stored map.
