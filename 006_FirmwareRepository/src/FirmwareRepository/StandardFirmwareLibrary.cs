@@ -388,8 +388,7 @@ namespace FirmwareRepository
                 
                 case "IEC_HUB":
                 {
-                    var dialog = new IECForm(context) { Owner = owner };
-                    return dialog;
+                    return new IECForm(context) { Owner = owner };
                 }
 
                 default:

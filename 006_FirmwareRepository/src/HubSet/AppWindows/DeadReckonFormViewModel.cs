@@ -37,8 +37,7 @@ public sealed class DeadReckonFormViewModel : INotifyPropertyChanged, IDisposabl
         // This must run on the UI thread, because trace records are marshalled to the context
         // captured here and NewTrace raises PropertyChanged for bound properties.
         var uiSynchronizer                  =   SynchronizationContext.Current;
-        var connection = device.ListenToTrace(PortIndex.Display);
-        _traceSubscription                  =   connection.ObserveOn(uiSynchronizer!).Subscribe(NewTrace);
+        _traceSubscription                  =   device.ListenToTrace(PortIndex.Display).ObserveOn(uiSynchronizer!).Subscribe(NewTrace);
     }
 
     private void RemovePoint()
