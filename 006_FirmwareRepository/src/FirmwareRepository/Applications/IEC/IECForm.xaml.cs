@@ -83,7 +83,7 @@ public partial class IECForm : Window
         var sequence = BuildSimnetParameterSet(deviceAddress, slotIndex, info.IsoName);
         // PGN 130846 is sent as an N2K fast-packet sequence because the 19-byte payload exceeds a
         // single 8-byte frame.
-        var packets  = N2K.MakeFastPacketSequence(0, 255, 130846, sequence);
+        var packets  = N2K.MakeFastPacketSequence(0, 255, Pgn.SimnetParameterSet, sequence);
         foreach (var packet in packets)
             device.TransmitData(PortIndex.Nmea2000Out, packet);
         
