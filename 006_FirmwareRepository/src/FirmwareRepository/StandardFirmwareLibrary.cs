@@ -100,8 +100,6 @@ namespace FirmwareRepository
                 Notes = ""
             });
             
-            // Notes here use bare "\n" line breaks, while the entries above use "\r\n"; both forms
-            // appear in the catalogue.
             Add(new FirmwareEntry()
             {
                 Tag = "DEAD_RECKON", 
@@ -115,8 +113,6 @@ namespace FirmwareRepository
                         "OUT6: VDM to N2K Gateway"
             });
 
-            // APNT builds its defaults through an instance method rather than a static lambda,
-            // unlike the later entries.
             Add(new()
             {
                 Tag = "APNT", 
