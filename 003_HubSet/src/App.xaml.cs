@@ -60,17 +60,17 @@ public partial class App : Application
 
             // Expects SetSer:<signature>:<offset>. A missing or non-numeric part throws before the
             // device is written.
-            int sig = int.Parse(splitParams[1]);
-            int offs = int.Parse(splitParams[2]);
+            int signature = int.Parse(splitParams[1]);
+            int macOffset = int.Parse(splitParams[2]);
             using (var connection = new ConnectionManager())
             {
                 connection.ConfigureForDevice(deviceInfo);
-                var nhubs = new nHubDevice(connection);
-                nhubs.WriteProductionInfo(new ProductionInfo { signature = sig, macOffset = offs });
+                var device = new nHubDevice(connection);
+                device.WriteProductionInfo(new ProductionInfo { signature = signature, macOffset = macOffset });
             }
 
             // The MAC offset is what gets reported as the serial number.
-            Console.WriteLine("Serial number set to {0}", offs);
+            Console.WriteLine("Serial number set to {0}", macOffset);
             Environment.Exit(0);
         }
     }

@@ -77,11 +77,11 @@ namespace HubSet
                 // shows the controls.
                 for (int i = 0; i < 6; i++)
                 {
-                    var portData = (PortIndex)i;
+                    var port = (PortIndex)i;
                     // A port is not offered as a backup for itself.
-                    if (portData == PortIndex)
+                    if (port == PortIndex)
                         continue;
-                    yield return new ComboBoxItem { Tag = portData, Content = PortUtilities.GetPortName(portData) };
+                    yield return new ComboBoxItem { Tag = port, Content = PortUtilities.GetPortName(port) };
                 }
             }
         }

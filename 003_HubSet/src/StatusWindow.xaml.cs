@@ -61,13 +61,13 @@ namespace HubSet
 
             foreach (var field in _rowFields)
             {
-                var p = new GridRow
+                var row = new GridRow
                         {
                             Title = field.Name,
                             Values = _columnIndices.Select(port => Convert.ToInt32(field.GetValue(status[port])))
                                                    .ToArray()
                         };
-                MainGrid.Items.Add(p);
+                MainGrid.Items.Add(row);
             }
         }
 

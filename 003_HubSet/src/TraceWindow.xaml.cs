@@ -42,7 +42,7 @@ namespace HubSet
 
         private TraceWindowViewModel ViewModel => (TraceWindowViewModel)DataContext;
 
-        private void SaveButton_Click(object sender, RoutedEventArgs e) => ViewModel.SafeTraceToFile();
+        private void SaveButton_Click(object sender, RoutedEventArgs e) => ViewModel.SaveTraceToFile();
 
         private void ClearButton_Click(object sender, RoutedEventArgs e) => ViewModel.ClearTrace();
 
@@ -308,7 +308,7 @@ namespace HubSet
             Clipboard.SetText(GetTraceAsText());
         }
 
-        public void SafeTraceToFile()
+        public void SaveTraceToFile()
         {
             FileDialog dlg = new SaveFileDialog { DefaultExt = "txt" };
             // ShowDialog returns a nullable bool, and only true writes the file.
@@ -464,17 +464,17 @@ namespace HubSet
 
         public async Task RequestDeviceInfo()
         {
-            var nHubDevice = new nHubDevice(_uiContext.ConnectionManager);
+            var device = new nHubDevice(_uiContext.ConnectionManager);
             // A broadcast request goes out first, and the one-second wait lets replies fill the
             // address table. Then each known device is asked individually, 50 ms apart. All
             // requests go to Port14 whatever port this window shows.
-            nHubDevice.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928).ToArray());
+            device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928).ToArray());
             await Task.Delay(1000);
 
-            foreach (var addr in _addressTable.Devices)
+            foreach (var deviceInfo in _addressTable.Devices)
             {
-                var toSend = N2K.MakePgnRequest(254, addr.Address, 126996);
-                nHubDevice.TransmitData(PortIndex.Nmea2000Out, toSend);
+                var toSend = N2K.MakePgnRequest(254, deviceInfo.Address, 126996);
+                device.TransmitData(PortIndex.Nmea2000Out, toSend);
                 await Task.Delay(50);
             }
         }

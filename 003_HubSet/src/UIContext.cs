@@ -99,7 +99,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
 
     public bool FindDevice()
     {
-        var d = _deviceFinder.FindDevice();
+        var deviceInfo = _deviceFinder.FindDevice();
         if (_deviceFinder is NfcDeviceFinder { ReaderNotAvailable: true})
         {
             // The reader is cleared before Disconnect, which rebuilds the finder from the
@@ -108,10 +108,10 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
             Disconnect();
             return false;
         }
-        if (d.IsConnected)
+        if (deviceInfo.IsConnected)
         {
-            _connectionManager.ConfigureForDevice(d);
-            _knownDeviceInformation = d;
+            _connectionManager.ConfigureForDevice(deviceInfo);
+            _knownDeviceInformation = deviceInfo;
             if (DeviceInformation.IsApplication)
             {
                 // A configuration that cannot be read leaves no device found, so the previous
@@ -136,10 +136,10 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         {
             try
             {
-                var nh = new nHubDevice(_connectionManager);
-                _sysConfig = nh.ReadConfiguration();
-                ProductionInfo = nh.ReadProductionInfo();
-                SystemInfo = nh.GetSystemInfo();
+                var device = new nHubDevice(_connectionManager);
+                _sysConfig = device.ReadConfiguration();
+                ProductionInfo = device.ReadProductionInfo();
+                SystemInfo = device.GetSystemInfo();
                 _configSource = ConfigSource.Device;
                 // A configuration stored under another application tag is discarded. It is
                 // replaced with an empty one that is marked as needing a save.
@@ -372,8 +372,8 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
                 await Task.Run(async () =>
                 {
                     var device = new nHubDevice(_connectionManager);
-                    var di = new UsbDisplayInterface(device);
-                    await di.UpgradeFirmwareAsync(entry, progress);
+                    var displayInterface = new UsbDisplayInterface(device);
+                    await displayInterface.UpgradeFirmwareAsync(entry, progress);
                 });
             }
             catch (ApplicationException e)
@@ -430,13 +430,13 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         {
             if (fw.MultipleConfigBuilders)
             {
-                var df = new DefaultConfigSelectorForm() { FirmwareImage = fw };
+                var selectorForm = new DefaultConfigSelectorForm() { FirmwareImage = fw };
                 // Cancelling the selector returns without changing the configuration or the save
                 // flag.
-                if (df.ShowDialog() != true || df.SelectedItem == null)
+                if (selectorForm.ShowDialog() != true || selectorForm.SelectedItem == null)
                     return;
 
-                _sysConfig = df.SelectedItem.Builder.Invoke(ApplicationTag);
+                _sysConfig = selectorForm.SelectedItem.Builder.Invoke(ApplicationTag);
             }
             else
             {
@@ -558,9 +558,9 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
             // window.
             foreach (var library in combined.Libraries)
             {
-                if (library is IFirmwareUISource definition2)
+                if (library is IFirmwareUISource libraryUISource)
                 {
-                    var win = definition2.CreateApplicationWindow(this, Application.Current.MainWindow);
+                    var win = libraryUISource.CreateApplicationWindow(this, Application.Current.MainWindow);
                     if (win is not null)
                         return win;
                 }
@@ -578,14 +578,14 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         await Task.Run(() =>
         {
             _deviceFinder = new NetworkDeviceFinder();
-            var di = NetworkDeviceFinder.FindDeviceInformation(address);
+            var deviceInfo = NetworkDeviceFinder.FindDeviceInformation(address);
             // A DisconnectNetwork while the hub was being looked for cancels this connect.
             if (cancellation.IsCancellationRequested)
                 return;
-            if (di.IsConnected)
+            if (deviceInfo.IsConnected)
             {
-                _connectionManager.ConfigureForDevice(di);
-                _knownDeviceInformation = di;
+                _connectionManager.ConfigureForDevice(deviceInfo);
+                _knownDeviceInformation = deviceInfo;
                 if (!ReadConfigurationFromDevice())
                     _connectionManager.Disconnect();
             }

@@ -63,11 +63,11 @@ namespace HubSet.Simulation
 			{
 				// A literal "<CR><LF>" typed in the box also ends a line, so "a<CR><LF>b" becomes
 				// two lines.
-				string ltext = form.lines.Text.Replace("<CR><LF>", "\r\n");
+				string text = form.lines.Text.Replace("<CR><LF>", "\r\n");
 				// Splitting on each of CR and LF with empty entries removed means CRLF, lone CR
 				// and lone LF all end a line, and blank lines are dropped. Each kept line is
 				// trimmed.
-				source.Text = ltext.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries).Select((string line) => line.Trim()).ToArray();
+				source.Text = text.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries).Select((string line) => line.Trim()).ToArray();
 				// If the interval text is not a whole number, the old interval is kept, while the
 				// edited lines are still stored and true is returned.
 				if (int.TryParse(form.lineTime.Text, out int newInterval))

@@ -26,16 +26,16 @@ public partial class SimulatorSetupForm : Window
 
     private void AddParameter(EditableSimulatorParameter parameter)
     {
-        var sp = new StackPanel() { Orientation = Orientation.Horizontal };
-        sp.Children.Add(new Label() { Content = parameter.Description, MinWidth = 150 });
+        var row = new StackPanel() { Orientation = Orientation.Horizontal };
+        row.Children.Add(new Label() { Content = parameter.Description, MinWidth = 150 });
         // A null value shows as empty text. The TextBox Name must be a valid XAML identifier, or
         // setting it throws.
-        var tb = new TextBox() { Name = parameter.PropertyName, Text = parameter.Value?.ToString() ?? "", Width = 80, Margin = new Thickness(4) };
+        var textBox = new TextBox() { Name = parameter.PropertyName, Text = parameter.Value?.ToString() ?? "", Width = 80, Margin = new Thickness(4) };
         // The parameter keeps this TextBox so that UpdateValueFromTextBox can read it later.
-        parameter.SetTextBox(tb);
-        sp.Children.Add(tb);
-        sp.Children.Add(new Label() { Content = parameter.Units });
-        ParameterPanel.Children.Add(sp);
+        parameter.SetTextBox(textBox);
+        row.Children.Add(textBox);
+        row.Children.Add(new Label() { Content = parameter.Units });
+        ParameterPanel.Children.Add(row);
     }
 
     /// <summary>
