@@ -468,13 +468,12 @@ namespace HubSet
             // A broadcast request goes out first, and the one-second wait lets replies fill the
             // address table. Then each known device is asked individually, 50 ms apart. All
             // requests go to Port14 whatever port this window shows.
-            device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928).ToArray());
+            device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928));
             await Task.Delay(1000);
 
             foreach (var deviceInfo in _addressTable.Devices)
             {
-                var toSend = N2K.MakePgnRequest(254, deviceInfo.Address, 126996);
-                device.TransmitData(PortIndex.Nmea2000Out, toSend);
+                device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, deviceInfo.Address, 126996));
                 await Task.Delay(50);
             }
         }

@@ -393,7 +393,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
         // Update the output mask of direct outputs tied to this input
         for (int i = 0; i < 6; i++)
         {
-            var portIndex = (PortIndex)((int)PortIndex.In1 + i);
+            var portIndex = PortIndex.In1 + i;
             if (portIndex != input && 
                 (_sysConfig.GetPortConfig(portIndex).BackupForInput == input ||
                  subConfig.BackupForInput == portIndex))
@@ -520,8 +520,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
                 var snap = new nHubLib.Reporting.SystemSnapshot(new nHubDevice(_connectionManager));
                 // This records for 30 seconds. Cancellation is returned as a message rather than
                 // thrown.
-                var ret = await snap.Record(TimeSpan.FromSeconds(30), cancellation, progress);
-                return ret;
+                return await snap.Record(TimeSpan.FromSeconds(30), cancellation, progress);
             }
             return "Not connected";
         }

@@ -56,7 +56,7 @@ namespace HubSet.Simulation
 			form.Owner = owner;
 			form.Title = $"{form.Title} {PortUtilities.GetPortName(simEntry.PortIndex)}";
 			// The interval is shown in whole milliseconds, so any fractional part is cut off.
-			form.lineTime.Text = ((int)((DynamicPeriodicSource)source).Interval.TotalMilliseconds).ToString();
+			form.lineTime.Text = ((int)source.Interval.TotalMilliseconds).ToString();
 			form.lines.Text = string.Join(System.Environment.NewLine, source.Text);
 
 			if (form.ShowDialog().GetValueOrDefault())
@@ -71,7 +71,7 @@ namespace HubSet.Simulation
 				// If the interval text is not a whole number, the old interval is kept, while the
 				// edited lines are still stored and true is returned.
 				if (int.TryParse(form.lineTime.Text, out int newInterval))
-					((DynamicPeriodicSource)source).Interval = System.TimeSpan.FromMilliseconds(newInterval);
+					source.Interval = System.TimeSpan.FromMilliseconds(newInterval);
 
 				return true;
 			}
