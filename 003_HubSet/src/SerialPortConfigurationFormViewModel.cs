@@ -122,6 +122,6 @@ namespace HubSet
         /// </summary>
         public PortIndex PortIndex { get; set; }
 
-        public Visibility ShowBackupControls => (int)PortIndex >= 0 && (int)PortIndex <= 5 ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility ShowBackupControls => PortIndex >= PortIndex.In1 && PortIndex <= PortIndex.In6 ? Visibility.Visible : Visibility.Collapsed;
     }
 }

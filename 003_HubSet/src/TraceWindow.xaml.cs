@@ -468,12 +468,12 @@ namespace HubSet
             // A broadcast request goes out first, and the one-second wait lets replies fill the
             // address table. Then each known device is asked individually, 50 ms apart. All
             // requests go to Port14 whatever port this window shows.
-            device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, 60928));
+            device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, Pgn.ISOAddressClaim));
             await Task.Delay(1000);
 
             foreach (var deviceInfo in _addressTable.Devices)
             {
-                device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, deviceInfo.Address, 126996));
+                device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, deviceInfo.Address, Pgn.ProductInformation));
                 await Task.Delay(50);
             }
         }
