@@ -38,11 +38,11 @@ namespace HubSet
         {
             get
             {
-                // The first entry carries PortIndex.None, offered as "Disable".
+                // The first entry carries PortIndex.Invalid, offered as "Disable".
                 yield return new ComboBoxItem { Tag = PortIndex.Invalid, Content = "Disable" };
 
-                // Only these ports are offered as relay sources; Port12 to Port14 are left out of
-                // the list.
+                // Only these ports are offered as relay sources; Display, Nmea2000In and
+                // Nmea2000Out are left out of the list.
                 foreach (var port in new[]{
                     PortIndex.In1, PortIndex.In2, PortIndex.In3, PortIndex.In4, PortIndex.In5, PortIndex.In6,
                     PortIndex.Out1, PortIndex.Out2, PortIndex.Out3, PortIndex.Out4, PortIndex.Out5,

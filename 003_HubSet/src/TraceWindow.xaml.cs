@@ -467,7 +467,7 @@ namespace HubSet
             var device = new nHubDevice(_uiContext.ConnectionManager);
             // A broadcast request goes out first, and the one-second wait lets replies fill the
             // address table. Then each known device is asked individually, 50 ms apart. All
-            // requests go to Port14 whatever port this window shows.
+            // requests go to Nmea2000Out whatever port this window shows.
             device.TransmitData(PortIndex.Nmea2000Out, N2K.MakePgnRequest(254, 255, Pgn.ISOAddressClaim));
             await Task.Delay(1000);
 

@@ -71,7 +71,7 @@ public sealed class UIContext : nHubLib.Utilities.IContext, INotifyPropertyChang
                         : nfcInfo.MacAddress
                     : string.Join(":", SystemInfo.MacAddress.GetAddressBytes().Select(bt => bt.ToString("X2")));
             }
-            // Worked example: macOffset 0x0123 gives "00:50:C2:A1:5B:23". The 90 is decimal and is
+            // macOffset 0x0123 gives "00:50:C2:A1:5B:23". The 90 is decimal and is
             // added to the high byte before hex formatting, so a high byte of 0 prints as 5A.
             return $"00:50:C2:A1:{90 + (ProductionInfo.macOffset >> 8):X2}:{ProductionInfo.macOffset & 0xff:X2}";
         }
