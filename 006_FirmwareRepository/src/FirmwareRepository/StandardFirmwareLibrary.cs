@@ -160,7 +160,7 @@ namespace FirmwareRepository
             {
                 Tag = "THREAD",
                 Name = "Thread Tester",
-                ImageM = LoadResource($"nHubC_Thread"),
+                ImageM = LoadResource("nHubC_Thread"),
                 DefaultConfigBuilder = static _ => 
                     new()
                     {
@@ -179,7 +179,7 @@ namespace FirmwareRepository
             {
                 Tag = "POSSHIELD",
                 Name = "LandShield/GNSS Interface",
-                ImageM = LoadResource($"nHubC_PosShield"),
+                ImageM = LoadResource("nHubC_PosShield"),
                 Notes = "Landshield fixed on IN1/OUT1\nLandshield status info fixed on OUT2",
                 DefaultConfigBuilder = static _ =>
                     new()
@@ -211,8 +211,8 @@ namespace FirmwareRepository
             {
                 Tag                  = "IEC_HUB",
                 Name                 = "IEC Hub / ECDIS Interface",
-                ImageC               = LoadResource($"nHubC_IecHub"),
-                ImageM               = LoadResource($"nHubC_IecMini"),
+                ImageC               = LoadResource("nHubC_IecHub"),
+                ImageM               = LoadResource("nHubC_IecMini"),
                 HasApplicationWindow = true,
                 DefaultConfigBuilder = static _ =>
                 {
@@ -247,7 +247,7 @@ namespace FirmwareRepository
             {
                 Tag                  = "RASP",
                 Name                 = "RASP PCU",
-                ImageM               = LoadResource($"nHubC_RASP"),
+                ImageM               = LoadResource("nHubC_RASP"),
                 DefaultConfigBuilder = static tag => 
                     new()
                     {
