@@ -1,6 +1,6 @@
 // Stand-in for the nHub device, which these machines lack. It listens on UDP port 5768 of one
 // loopback address and answers UdpDeviceLink's read and write requests (16-byte header, 512-byte
-// sectors) as the hub's memory map (004_nHubLib/src/MemoryMap.cs) does: plain memory, the status
+// sectors) as the hub's memory map (nHubLib/src/MemoryMap.cs) does: plain memory, the status
 // and control block, per-port status and per-port trace, with its ports wired as the production
 // test fixture wires them. Start it with
 //   dotnet run --project stubs/nHubStandIn -- [address] [application tag] [product type] [build]
